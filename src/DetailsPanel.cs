@@ -57,7 +57,7 @@ internal sealed partial class DetailsPanel : UserControl
         }
         else
         {
-            Form formLog = Application.OpenForms["bravelia.TraceListener"] as Form;
+            Form formLog = FindForm();
             Form mainForm = this.TopLevelControl as Form;
             if (!Settings.Default.DetailsViewVisible
                 || mainForm.WindowState == FormWindowState.Minimized
@@ -124,7 +124,7 @@ internal sealed partial class DetailsPanel : UserControl
         sb.Append(StringDecoder.DecodeString(-449267495));
         sb.Append(UiText.strMessage());
         sb.Append(@"\tab ");
-        if (-1 != mCurrentEvent.message.IndexOfAny(LogEntry.mCharArray))
+        if (-1 != mCurrentEvent.message.IndexOfAny(LogEntry.MessageDelimiters))
         {
             string[] lines = new StringBuilder(mCurrentEvent.message).ToString().Split(new char[] { '\n' });
             for (int i = 0; i < lines.Length; i++)
@@ -175,40 +175,40 @@ internal sealed partial class DetailsPanel : UserControl
 
         //-- location ------------
         if (mCurrentEvent.receiver != null
-            && mCurrentEvent.receiver.isValid())
+            && mCurrentEvent.receiver.IsValid())
         {
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(UiText.strLocation());
             sb.Append(@"\tab ");
             sb.Append(@"\par ");
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.File))
+            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.FilePath))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strFile());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.receiver.File));
+                sb.Append(replaceMBphrases(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.receiver.FilePath));
                 sb.Append(@"\par ");
             }
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.ClassName))
+            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.className))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strClass());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.receiver.ClassName));
+                sb.Append(replaceMBphrases(mCurrentEvent.receiver.className));
                 sb.Append(@"\par ");
             }
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.MethodName))
+            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.methodName))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strMethod());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.receiver.MethodName));
+                sb.Append(replaceMBphrases(mCurrentEvent.receiver.methodName));
                 sb.Append(@"\par ");
             }
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(UiText.strLine());
             sb.Append(@"\tab ");
-            sb.Append(replaceMBphrases(mCurrentEvent.receiver.Line.ToString()));
+            sb.Append(replaceMBphrases(mCurrentEvent.receiver.LineNumber.ToString()));
             sb.Append(@"\par ");
         }
 
@@ -272,9 +272,9 @@ internal sealed partial class DetailsPanel : UserControl
                 uint.TryParse(fileName.Substring(lidx + 5), out line);
                 fileName = fileName.Substring(0, lidx);
             }
-            else if (mCurrentEvent.receiver != null && mCurrentEvent.receiver.File == fileName)
+            else if (mCurrentEvent.receiver != null && mCurrentEvent.receiver.FilePath == fileName)
             {
-                line = mCurrentEvent.receiver.Line;
+                line = mCurrentEvent.receiver.LineNumber;
             }
 
             // file exists
@@ -285,7 +285,7 @@ internal sealed partial class DetailsPanel : UserControl
             }
 
             // npp exists
-            string exe = System.IO.Path.Combine(Settings.Default.PathToNPP, UiText.strExeNPP());
+            string exe = System.IO.Path.Combine(Settings.Default.PathToNPP, UiText.GetNotepadPlusPlusExe());
             if (uint.MaxValue != line && System.IO.File.Exists(exe))
             {
                 string file = string.Format(@"""{0}""", exe);

@@ -60,7 +60,7 @@ internal sealed class LogEntry
     /// A fixed culture keeps syslog parsing and the date part of the file and clipboard text
     /// independent of the machine culture.
     /// </summary>
-    private static CultureInfo _format = CultureInfo.CreateSpecificCulture("de-DE");
+    private static CultureInfo _format = CultureInfo.InvariantCulture;
 
     #region internal MatchCollection GetMatches()
     internal MatchCollection GetMatches()

@@ -70,9 +70,9 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         this._logEntries = logEntries;
         switch (this._loggingEvents.GetReceiverType())
         {
-        case bravelia.TraceListener.ReceiverType.PIPE:
+        case bravelia.TraceListener.ReceiverType.UDP:
         case bravelia.TraceListener.ReceiverType.TCP:
-            // Pipe/TCP and syslog keep separate column layouts; SaveColumnConfig must write the
+            // UDP/TCP and syslog keep separate column layouts; SaveColumnConfig must write the
             // same setting keys that are read here.
             AppBase.ExDataGridView.setColConf(this.senderColumn, bravelia.TraceListener.Properties.Settings.Default.colSenderConf);
             AppBase.ExDataGridView.setColConf(this.levelColumn, bravelia.TraceListener.Properties.Settings.Default.colLevelConf);
@@ -149,9 +149,9 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                 {
                 case 0:
                     _findRegex = new System.Text.RegularExpressions.Regex(bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0], bravelia.TraceListener.Properties.Settings.Default.FindMatchCase ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    for (int i = 0; i < this._loggingEvents.Count; i++)
+                    for (int i = 0; i < this._logEntries.Count; i++)
                     {
-                        LogEntry entry = this._loggingEvents.GetEvent(i);
+                        LogEntry entry = this._logEntries[i];
                         System.Text.RegularExpressions.MatchCollection matchCollection;
                         if ((matchCollection = _findRegex.Matches(entry.message)).Count > 0)
                         {
@@ -161,7 +161,6 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                             this._matchCount += matchCollection.Count;
                             entry.SetMatches(matchCollection);
                             this._findCurrPage.Add(i);
-                            this._loggingEvents[i] = entry;
                         }
                         else
                         {
@@ -279,7 +278,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         int selectedRowCount = this.LogGrid.SelectedRows.Count;
         switch (this._loggingEvents.GetReceiverType())
         {
-        case bravelia.TraceListener.ReceiverType.PIPE:
+        case bravelia.TraceListener.ReceiverType.UDP:
         case bravelia.TraceListener.ReceiverType.TCP:
             stringBuilder.AppendLine(UiText.GetEntryHeader());
                 break;
@@ -294,7 +293,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             // Selected rows are walked in grid order through GetFirstRow and GetNextRow.
             num = ((i == 0) ? this.LogGrid.Rows.GetFirstRow(System.Windows.Forms.DataGridViewElementStates.Selected) : this.LogGrid.Rows.GetNextRow(num, System.Windows.Forms.DataGridViewElementStates.Selected));
-            LogEntry entrySafe = this._loggingEvents.GetEvent(num);
+            LogEntry entrySafe = this._logEntries[num];
             stringBuilder.Append(entrySafe.FormatForClipboard(this._loggingEvents.GetReceiverType()));
             stringBuilder.AppendLine();
         }
@@ -438,11 +437,12 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             this._loggingEvents.GetFilter().SetMinLevel(bravelia.TraceListener.Properties.Settings.Default.MinTraceLevelFilter);
             this.RefreshRows(0);
             break;
-        case "BackgroundImage2":
+        case "DateTimeForm":
             this.LogGrid.Invalidate();
             this.LogGrid.AutoResizeColumn(this.timestampColumn.Index, System.Windows.Forms.DataGridViewAutoSizeColumnMode.DisplayedCells);
             break;
         case "ShowGridLines":
+        case "MarkSearchResults":
             this.LogGrid.Invalidate();
             break;
         case "ViewLogFont":
@@ -470,7 +470,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
     MainForm form = System.Windows.Forms.Application.OpenForms["ViewerForm"] as MainForm;
     if (fromRow == 0)
     {
-        form.setStatusText("Populate list...");
+        form.SetStatusMessage("Populate list...");
         // Lets the status text paint before the possibly long rebuild starts.
         System.Windows.Forms.Application.DoEvents();
         form.Cursor = System.Windows.Forms.Cursors.WaitCursor;
@@ -533,13 +533,12 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             }
             if (fromRow == 0)
             {
+                // The rows go first: removing a selected row raises SelectionChanged, whose
+                // handler reads the entry of that row.
+                this.LogGrid.Rows.Clear();
                 this._logEntries.Clear();
             }
             this._logEntries.AddRange(logEntries);
-            if (fromRow == 0)
-            {
-                this.LogGrid.Rows.Clear();
-            }
             this.LogGrid.RowCount = this._logEntries.Count;
             this.LogGrid.setSelectedEntries<LogEntry>(selectedLogEntries, this._logEntries, firstDisplayedRow);
         }
@@ -547,7 +546,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             // The status is reset on every call, the cursor only on a full rebuild, matching where
             // each was set.
-            form.setStatusText(AppBase.Properties.Resources.strStatusReady);
+            form.SetStatusMessage(AppBase.Properties.Resources.strStatusReady);
             if (fromRow == 0)
             {
             form.Cursor = System.Windows.Forms.Cursors.Default;
@@ -560,7 +559,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         // Any other receiver type saves nothing.
         switch (this._loggingEvents.GetReceiverType())
         {
-            case bravelia.TraceListener.ReceiverType.PIPE:
+            case bravelia.TraceListener.ReceiverType.UDP:
             case bravelia.TraceListener.ReceiverType.TCP:
             bravelia.TraceListener.Properties.Settings.Default.colSenderConf      = AppBase.ExDataGridView.getColConf(this.senderColumn);
             bravelia.TraceListener.Properties.Settings.Default.colLevelConf       = AppBase.ExDataGridView.getColConf(this.levelColumn);
@@ -691,7 +690,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                         cellBounds.Width -= r.Width + 2;
                     }
                     System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text, dataGridView.Font, cellBounds, color2, color, LogViewer.TextFlags);
-                    if (LogViewer._highlightMatches && e.ColumnIndex == 5 && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._findCurrPage.Contains(e.RowIndex))
+                    if (LogViewer._highlightMatches && bravelia.TraceListener.Properties.Settings.Default.MarkSearchResults && e.ColumnIndex == 5 && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._findCurrPage.Contains(e.RowIndex))
                 {
                     // Highlighting does a case-insensitive search for the raw search text in the
                     // message column, independent of the regex used to find the rows.

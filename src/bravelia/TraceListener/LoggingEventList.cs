@@ -416,7 +416,7 @@ namespace bravelia.TraceListener
             var pri = uint.Parse(match.Groups[1].Value);
             var severity = (int)pri & 7;
             var facility = (int)pri >> 3;
-            var le = LogEntry.ParseSyslogEntry(hostUDPEndpoint, severity, facility, dataStr.Substring(match.Groups[0].Length), _log4jLogger, _messageHandler);
+            var le = LogEntry.ParseSyslogEntry(hostUDPEndpoint, severity, facility, dataStr.Substring(match.Groups[2].Index), _log4jLogger, _messageHandler);
             lock (this)
             {
                 if (_firstFilteredResult == -1)

@@ -1,0 +1,27 @@
+namespace bravelia.TraceListener
+{
+    /// <summary>
+    /// A window's filter: minimum level, logger, and whether the logger must match exactly.
+    /// </summary>
+    internal sealed class TraceFilterOptions
+    {
+        private LogLevel _minLevel = Properties.Settings.Default.MinTraceLevelFilter;
+        private string _logFile;
+        private bool _enabled;
+
+        internal LogLevel GetMinLevel() { return _minLevel; }
+        internal void SetMinLevel(LogLevel value) { _minLevel = value; }
+
+        /// <summary>
+        /// The logger; null (set as null or empty) passes every logger.
+        /// </summary>
+        internal string GetLogFile() { return _logFile; }
+        internal void SetLogFile(string value) { _logFile = string.IsNullOrEmpty(value) ? null : value; }
+
+        /// <summary>
+        /// True: only the logger itself passes; false: every logger that starts with it.
+        /// </summary>
+        internal bool GetEnabled() { return _enabled; }
+        internal void SetEnabled(bool value) { _enabled = value; }
+    }
+}

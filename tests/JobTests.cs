@@ -1,0 +1,326 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using bravelia.TraceListener;
+using Xunit;
+using Settings = bravelia.TraceListener.Properties.Settings;
+
+/// <summary>
+/// One test a job of the program, each through MainForm as the program joins its parts.
+/// </summary>
+public class JobTests
+{
+    private static readonly string Separator = StringDecoder.DecodeString(-449272093);
+
+    private static string TempFile(string name)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return Path.Combine(dir, name);
+    }
+
+    /// <summary>
+    /// A window holding a file of events from the loggers App.Net, App.Net.Tcp and Db.
+    /// </summary>
+    private static LogViewerForm OpenSample(MainForm main)
+    {
+        string path = TempFile("sample.log");
+        File.WriteAllText(path, Ui.Event("App.Net", "info", "alpha id", 1765668612000)
+            + Ui.Event("App.Net.Tcp", "warn", "user_id beta", 1765668613500)
+            + Ui.Event("Db", "error", "alpha line one\nline two", 1765668614000));
+        return main.OpenLogFile(path);
+    }
+
+    private static LogViewerForm OpenReceiverWithEvents(MainForm main, ReceiverType type, out int port, params string[] events)
+    {
+        port = Ui.FreePort();
+        LogViewerForm form = main.OpenReceiver(type, port);
+        Ui.SendUdp(port, string.Concat(events));
+        Ui.WaitFor(() => form.GetEntryCount() == events.Length);
+        return form;
+    }
+
+    private static ToolStripMenuItem MenuItem(MainForm main, int menu, int item)
+    {
+        Ui.Pump(600); // the status timer enables the items that apply to the active window
+        return (ToolStripMenuItem)((ToolStripMenuItem)main.MainMenuStrip.Items[menu]).DropDownItems[item];
+    }
+
+    [Fact]
+    public void StartOpensTheMainWindowWithMenusStatusAndSettings()
+    {
+        Ui.Run(main =>
+        {
+            Assert.Same(main, Application.OpenForms["ViewerForm"]);
+            Assert.True(main.IsMdiContainer);
+            Assert.Equal(5, main.MainMenuStrip.Items.Count);
+            Assert.NotNull(Ui.Find<StatusStrip>(main));
+            Assert.NotNull(Settings.Default.Colors);
+            Assert.NotNull(Settings.Default.FindWhatList);
+            Assert.NotNull(Settings.Default.ViewLogFont);
+        });
+    }
+
+    [Fact]
+    public void UdpReceiverShowsEventsAndTheirLoggers()
+    {
+        Ui.Run(main =>
+        {
+            int port;
+            LogViewerForm form = OpenReceiverWithEvents(main, ReceiverType.UDP, out port,
+                Ui.Event("App.Net", "warn", "hello"), Ui.Event("Db", "error", "world"));
+            List<LogEntry> shown = Ui.Shown(form);
+            Assert.Equal(new[] { "hello", "world" }, shown.Select(e => e.message));
+            Assert.Equal(LogLevel.warn, shown[0].level);
+            Assert.StartsWith("127.0.0.1:", shown[0].host);
+            TreeView tree = Ui.Find<LoggerTreeView>(form).treeView;
+            Ui.WaitFor(() => tree.Nodes[0].Nodes.Count == 2);
+            Assert.Equal(1, form.logGrid.LogGrid.CurrentCell.RowIndex);
+        });
+    }
+
+    [Fact]
+    public void TcpReceiverJoinsSplitReadsAndAcceptsANewConnection()
+    {
+        Ui.Run(main =>
+        {
+            int port = Ui.FreePort();
+            LogViewerForm form = main.OpenReceiver(ReceiverType.TCP, port);
+            byte[] bytes = Encoding.Default.GetBytes(Ui.Event("App.Net", "info", "one") + Ui.Event("App.Net", "info", "two"));
+            using (TcpClient client = new TcpClient("127.0.0.1", port))
+            {
+                client.GetStream().Write(bytes, 0, 100);
+                Ui.Pump(300);
+                client.GetStream().Write(bytes, 100, bytes.Length - 100);
+                Ui.WaitFor(() => form.GetEntryCount() == 2);
+            }
+            Ui.Pump(500);
+            using (TcpClient client = new TcpClient("127.0.0.1", port))
+            {
+                bytes = Encoding.Default.GetBytes(Ui.Event("Db", "info", "three"));
+                client.GetStream().Write(bytes, 0, bytes.Length);
+                Ui.WaitFor(() => form.GetEntryCount() == 3);
+            }
+            Assert.Equal(new[] { "one", "two", "three" }, Ui.Shown(form).Select(e => e.message));
+        });
+    }
+
+    [Fact]
+    public void SyslogReceiverReadsPriorityTimestampLoggerAndMessage()
+    {
+        Ui.Run(main =>
+        {
+            int port;
+            LogViewerForm form = OpenReceiverWithEvents(main, ReceiverType.SYSLOG, out port, "<134>Dec 13 23:30:12 app.core hello world");
+            LogEntry entry = Ui.Shown(form)[0];
+            Assert.Equal(LogLevel.info, entry.level);
+            Assert.Equal(new DateTime(DateTime.Now.Year, 12, 13, 23, 30, 12), entry.timestamp);
+            Assert.Equal("app.core", entry.logger);
+            Assert.Equal("hello world", entry.message);
+        });
+    }
+
+    [Fact]
+    public void OpenReadsAFileAfterItsNumberedPredecessors()
+    {
+        Ui.Run(main =>
+        {
+            string path = TempFile("app.log");
+            File.WriteAllText(path + ".2", Ui.Event("App", "info", "oldest"));
+            File.WriteAllText(path + ".1", Ui.Event("App", "info", "older"));
+            File.WriteAllText(path, Ui.Event("App", "info", "newest"));
+            LogViewerForm form = main.OpenLogFile(path);
+            Assert.Equal(new[] { "oldest", "older", "newest" }, Ui.Shown(form).Select(e => e.message));
+            Assert.Equal(path, form.Text);
+        });
+    }
+
+    [Fact]
+    public void SaveWritesTheEventsAndClosingAsksToSaveNewOnes()
+    {
+        Ui.Run(main =>
+        {
+            int port;
+            LogViewerForm form = OpenReceiverWithEvents(main, ReceiverType.UDP, out port, Ui.Event("App", "info", "first"));
+            Assert.True(form.HasUnsavedChanges());
+            string path = TempFile("saved.xml");
+            Assert.True(form.SaveLogFile(path));
+            Assert.EndsWith(path, form.Text);
+            Assert.False(form.HasUnsavedChanges());
+
+            Ui.SendUdp(port, Ui.Event("App", "info", "second"));
+            Ui.WaitFor(() => form.GetEntryCount() == 2);
+            Settings.Default.Ask4SavingReceiverLogs = true;
+            try { form.Close(); }
+            finally { Settings.Default.Ask4SavingReceiverLogs = false; }
+            LoggingEventList saved = new LoggingEventList();
+            saved.LoadLogFiles(path);
+            Assert.Equal(new[] { "first", "second" }, saved.Select(e => e.message));
+        });
+    }
+
+    [Fact]
+    public void ExportWritesAHeaderAndOneLinePerEvent()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            string path = TempFile("export.txt");
+            form.ApplyFilter(path);
+            string[] lines = File.ReadAllLines(path);
+            Assert.Equal(bravelia.TraceListener.Properties.Resources.logImportMessage, lines[0]);
+            Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
+            Assert.Equal("alpha id", lines[1].Split(';')[6]);
+            Assert.StartsWith("alpha line one", lines[3].Split(';')[6]);
+        });
+    }
+
+    [Fact]
+    public void DetailsShowTheSelectedEntry()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            form.logGrid.LogGrid.ClearSelection();
+            form.logGrid.LogGrid.Rows[2].Selected = true;
+            string text = Ui.Find<AppBase.ExRichTextbox>(form).Text;
+            Assert.Contains("Db", text);
+            Assert.Contains("error", text);
+            Assert.Contains("0x4D2", text);
+            Assert.Contains("alpha line one", text);
+            Assert.Contains("line two", text);
+        });
+    }
+
+    [Fact]
+    public void LoggerTreeFiltersTheGrid()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            LoggerTreeView tree = Ui.Find<LoggerTreeView>(form);
+            form.SelectTreeNode(Separator + "App.Net");
+            Assert.Equal(new[] { "App.Net" }, Ui.Shown(form).Select(e => e.logger));
+            tree.toggleButton.Checked = true;
+            Assert.Equal(new[] { "App.Net", "App.Net.Tcp" }, Ui.Shown(form).Select(e => e.logger));
+            form.SelectTreeNode(string.Empty);
+            Assert.Equal(3, form.GetEntryCount());
+
+            form.logGrid.LogGrid.ClearSelection();
+            form.logGrid.LogGrid.Rows[2].Selected = true;
+            form.logGrid.LogGrid.ContextMenuStrip.Items[1].PerformClick();
+            Assert.Equal("Db", form.GetSelectedTreeNode().Text);
+
+            LogViewerForm other = OpenSample(main);
+            form.Activate();
+            MenuItem(main, 3, 0).PerformClick();
+            Assert.Equal("Db", other.GetSelectedTreeNode().Text);
+            Assert.Equal(new[] { "Db" }, Ui.Shown(other).Select(e => e.logger));
+        });
+    }
+
+    [Fact]
+    public void MinimumLevelFiltersOpenAndLaterWindows()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            MenuItem(main, 2, 3).DropDownItems[(int)LogLevel.warn].PerformClick();
+            try
+            {
+                Assert.Equal(new[] { "warn", "error" }, Ui.Shown(form).Select(e => e.level.ToString()));
+                LogViewerForm later = OpenSample(main);
+                Assert.Equal(new[] { "warn", "error" }, Ui.Shown(later).Select(e => e.level.ToString()));
+            }
+            finally { Settings.Default.MinTraceLevelFilter = LogLevel.debug; }
+        });
+    }
+
+    [Fact]
+    public void FindSelectsHitsAndFindNextWraps()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "alpha" };
+            Settings.Default.FindUse = Settings.Default.FindMatchCase = Settings.Default.FindMatchWholeWord = Settings.Default.FindSearchUp = false;
+            Assert.Equal(2, form.ApplyGridOption(false));
+            Assert.Equal(2, form.GetSelectedRowIndex());
+            Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
+            MenuItem(main, 1, 1).PerformClick();
+            Assert.Equal(2, form.logGrid.LogGrid.SelectedRows[0].Index);
+            MenuItem(main, 1, 1).PerformClick();
+            Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
+        });
+    }
+
+    [Fact]
+    public void PauseDropsEventsAndClearEmptiesTheWindow()
+    {
+        Ui.Run(main =>
+        {
+            int port;
+            LogViewerForm form = OpenReceiverWithEvents(main, ReceiverType.UDP, out port, Ui.Event("App", "info", "before"));
+            MenuItem(main, 2, 2).PerformClick();
+            Assert.True(form.GetListening());
+            Ui.SendUdp(port, Ui.Event("App", "info", "dropped"));
+            Ui.Pump(600);
+            MenuItem(main, 2, 2).PerformClick();
+            Ui.SendUdp(port, Ui.Event("App", "info", "after"));
+            Ui.WaitFor(() => form.GetEntryCount() == 2);
+            Assert.Equal(new[] { "before", "after" }, Ui.Shown(form).Select(e => e.message));
+
+            MenuItem(main, 1, 2).PerformClick();
+            Assert.Equal(0, form.GetEntryCount());
+            Assert.Empty(form.GetLoggingEvents());
+            Assert.False(form.HasUnsavedChanges());
+        });
+    }
+
+    [Fact]
+    public void StatusBarTellsOfTheActiveWindow()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            form.SelectTreeNode(Separator + "Db");
+            form.SelectTreeNode(string.Empty);
+            form.logGrid.LogGrid.ClearSelection();
+            form.logGrid.LogGrid.Rows[0].Selected = true;
+            form.logGrid.LogGrid.Rows[1].Selected = true;
+            Ui.Pump(600);
+            StatusStrip status = Ui.Find<StatusStrip>(main);
+            Assert.Contains("3", status.Items[1].Text);
+            Assert.Equal("App.Net", status.Items[2].Text);
+            Assert.Equal("0:0:1.500", status.Items[3].Text);
+        });
+    }
+
+    [Fact]
+    public void MostEventsPerViewDropsTheOldestTenth()
+    {
+        Ui.Run(main =>
+        {
+            Settings.Default.MaxEventsPerView = 1000;
+            try
+            {
+                int port = Ui.FreePort();
+                LogViewerForm form = main.OpenReceiver(ReceiverType.UDP, port);
+                for (int batch = 0; batch < 6; batch++)
+                {
+                    Ui.SendUdp(port, string.Concat(Enumerable.Range(batch * 200, 200).Select(i => Ui.Event("App", "info", i.ToString()))));
+                    int expected = Math.Min((batch + 1) * 200, 1100);
+                    Ui.WaitFor(() => form.GetLoggingEvents().Count == expected);
+                }
+                Assert.Equal("100", form.GetLoggingEvents()[0].message);
+                Assert.Equal("1199", form.GetLoggingEvents()[1099].message);
+            }
+            finally { Settings.Default.MaxEventsPerView = 100000; }
+        });
+    }
+}
