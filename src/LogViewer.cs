@@ -443,6 +443,9 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             break;
         case "ShowGridLines":
         case "MarkSearchResults":
+        case "Colors":
+        case "SearchResultForeColor":
+        case "SearchResultBackColor":
             this.LogGrid.Invalidate();
             break;
         case "ViewLogFont":

@@ -323,4 +323,176 @@ public class JobTests
             finally { Settings.Default.MaxEventsPerView = 100000; }
         });
     }
+
+    [Fact]
+    public void CopyPutsTheSelectedRowsOnTheClipboard()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            form.SelectTreeNode(Separator + "App.Net");
+            form.logGrid.LogGrid.ContextMenuStrip.Items[4].PerformClick();
+            string[] lines = Clipboard.GetText().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(UiText.GetEntryHeader(), lines[0]);
+            Assert.Equal(2, lines.Length);
+            Assert.Equal("alpha id", lines[1].Split('\t')[6]);
+        });
+    }
+
+    [Fact]
+    public void ColumnHeaderListFiltersByAValue()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            AppBase.VirtualDataGridView grid = form.logGrid.LogGrid;
+            AppBase.FilterContentEventArgs contents = new AppBase.FilterContentEventArgs(3);
+            grid.onGetFilterContents(contents);
+            Assert.Equal(new[] { "App.Net", "App.Net.Tcp", "Db" }, contents.FilterContents.Values);
+            grid.Columns[3].Tag = "Db";
+            grid.onFilterUpdate();
+            Assert.Equal(new[] { "Db" }, Ui.Shown(form).Select(e => e.logger));
+            grid.Columns[3].Tag = null;
+            grid.onFilterUpdate();
+            Assert.Equal(3, form.GetEntryCount());
+        });
+    }
+
+    [Fact]
+    public void PanesAndLayoutAreRemembered()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            MenuItem(main, 2, 0).PerformClick();
+            MenuItem(main, 2, 1).PerformClick();
+            Assert.False(form.IsTreeVisible());
+            Assert.False(form.IsDetailsVisible());
+            form.logGrid.LogGrid.Columns[3].Width = 222;
+            form.logGrid.LogGrid.Columns[3].DisplayIndex = 0;
+            int displayIndex = form.logGrid.LogGrid.Columns[3].DisplayIndex;
+            Assert.NotEqual(3, displayIndex);
+            form.Size = new Size(640, 420);
+            form.Close();
+
+            LogViewerForm reopened = OpenSample(main);
+            try
+            {
+                Assert.False(reopened.IsTreeVisible());
+                Assert.False(reopened.IsDetailsVisible());
+                Assert.Equal(222, reopened.logGrid.LogGrid.Columns[3].Width);
+                Assert.Equal(displayIndex, reopened.logGrid.LogGrid.Columns[3].DisplayIndex);
+                Assert.Equal(new Size(640, 420), reopened.Size);
+            }
+            finally
+            {
+                MenuItem(main, 2, 0).PerformClick();
+                MenuItem(main, 2, 1).PerformClick();
+                Settings.Default.colLoggerConf = string.Empty;
+            }
+        });
+    }
+
+    [Fact]
+    public void LogFontSettingChangesTheGridFont()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            Font font = Settings.Default.ViewLogFont;
+            Settings.Default.ViewLogFont = new Font(font.FontFamily, 14f);
+            try { Assert.Equal(14f, form.logGrid.LogGrid.Font.Size); }
+            finally { Settings.Default.ViewLogFont = font; }
+        });
+    }
+
+    [Fact]
+    public void OpenInNotepadPlusPlusStartsTheEditorAtTheLine()
+    {
+        Ui.Run(main =>
+        {
+            string source = TempFile("Program.cs");
+            File.WriteAllText(source, "class Program {}");
+            string args = Path.Combine(Path.GetDirectoryName(source), "args.txt");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(source), UiText.GetNotepadPlusPlusExe()), "#!/bin/sh\necho \"$@\" > \"" + args + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(Path.GetDirectoryName(source), UiText.GetNotepadPlusPlusExe()) + "\"").WaitForExit();
+            string file = TempFile("located.log");
+            string location = string.Format("<log4j:locationinfo {0}=\"{1}\" {2}=\"Program\" {3}=\"Main\" linenumber=\"42\"/>",
+                StringDecoder.DecodeString(-449272236), source, StringDecoder.DecodeString(-449272288), StringDecoder.DecodeString(-449272269));
+            File.WriteAllText(file, Ui.Event("App", "info", "located", inner: location));
+            LogViewerForm form = main.OpenLogFile(file);
+            string path = Settings.Default.PathToNPP;
+            Settings.Default.PathToNPP = Path.GetDirectoryName(source);
+            try
+            {
+                form.logGrid.LogGrid.ContextMenuStrip.Items[3].PerformClick();
+                Ui.WaitFor(() => File.Exists(args) && File.ReadAllText(args).Length > 0);
+                Assert.Equal("-n42 " + source, File.ReadAllText(args).Trim());
+            }
+            finally { Settings.Default.PathToNPP = path; }
+        });
+    }
+
+    private static Button DialogButton(Form dialog, AppBase.DialogForm.ButtonsType type)
+    {
+        return Ui.Find<Button>(dialog, b => type.Equals(b.Tag));
+    }
+
+    [Fact]
+    public void OptionsApplyOnOkDropOnCancelResetAndReopenOnTheLastPage()
+    {
+        Ui.Run(main =>
+        {
+            LogViewerForm form = OpenSample(main);
+            ToolStripMenuItem options = MenuItem(main, 4, 0);
+            try
+            {
+                Ui.OnDialog<OptionsDialog>(dialog =>
+                {
+                    GeneralOptionsView general = Ui.Find<GeneralOptionsView>(dialog);
+                    Ui.Find<ComboBox>(general).SelectedIndex = (int)DateTimeForm.TimeMS;
+                    Ui.Find<CheckBox>(general).Checked = true;
+                    dialog.treeView.SelectedNode = dialog.treeView.Nodes[0].Nodes[1];
+                    Ui.Find<CheckBox>(Ui.Find<ViewOptionsControl>(dialog), c => c.Name == "checkBoxShowGridLines").Checked = false;
+                    DialogButton(dialog, AppBase.DialogForm.ButtonsType.OKButton).PerformClick();
+                });
+                options.PerformClick();
+                Ui.CheckDialogs();
+                Assert.Equal(DateTimeForm.TimeMS, Settings.Default.DateTimeForm);
+                Assert.Equal(12, Ui.Shown(form)[0].FormatTimestamp().Length);
+                Assert.Equal(ForeBackColorArray.mDarkBackColors, Settings.Default.Colors.BackColors);
+                Assert.Equal(Color.Black.ToArgb(), form.logGrid.LogGrid.BackgroundColor.ToArgb());
+                Assert.False(Settings.Default.ShowGridLines);
+
+                Ui.OnDialog<OptionsDialog>(dialog =>
+                {
+                    Assert.Equal("Filters", dialog.treeView.SelectedNode.Name);
+                    dialog.treeView.SelectedNode = dialog.treeView.Nodes[0];
+                    Ui.Find<CheckBox>(Ui.Find<GeneralOptionsView>(dialog)).Checked = false;
+                    DialogButton(dialog, AppBase.DialogForm.ButtonsType.CancelButton).PerformClick();
+                });
+                options.PerformClick();
+                Ui.CheckDialogs();
+                Assert.True(Settings.Default.DarkTheme);
+
+                Ui.OnDialog<OptionsDialog>(dialog =>
+                {
+                    Ui.OnDialog<Form>(question => question.DialogResult = DialogResult.Yes);
+                    DialogButton(dialog, AppBase.DialogForm.ButtonsType.ResetButton).PerformClick();
+                });
+                options.PerformClick();
+                Ui.CheckDialogs();
+                Assert.False(Settings.Default.DarkTheme);
+                Assert.Equal(DateTimeForm.DateTimeMS, Settings.Default.DateTimeForm);
+                Assert.True(Settings.Default.ShowGridLines);
+                Assert.Equal(ForeBackColorArray.mStdBackColors, Settings.Default.Colors.BackColors);
+            }
+            finally
+            {
+                Settings.Default.Reset();
+                AppLauncher.InitializeSettings();
+                Settings.Default.Ask4SavingReceiverLogs = false;
+            }
+        });
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
@@ -77,14 +78,46 @@ internal static class Ui
         WaitFor(delegate { return DateTime.Now > until; });
     }
 
-    internal static T Find<T>(Control root) where T : Control
+    internal static T Find<T>(Control root, Func<T, bool> match = null) where T : Control
     {
         foreach (Control child in root.Controls)
         {
-            T found = child as T ?? Find<T>(child);
+            T found = child as T;
+            if (found == null || (match != null && !match(found))) { found = Find<T>(child, match); }
             if (found != null) { return found; }
         }
         return null;
+    }
+
+    /// <summary>
+    /// Runs act on the next modal dialog of type T once it shows; a failing act closes it and
+    /// fails the test when the dialog has returned.
+    /// </summary>
+    internal static void OnDialog<T>(Action<T> act) where T : Form
+    {
+        _mainForm.BeginInvoke(new MethodInvoker(delegate
+        {
+            T dialog = null;
+            WaitFor(delegate { dialog = Application.OpenForms.OfType<T>().LastOrDefault(f => f != _mainForm && f.Visible); return dialog != null; });
+            try { act(dialog); }
+            catch (Exception e)
+            {
+                _dialogError = e;
+                if (dialog != null) { dialog.Close(); }
+            }
+        }));
+    }
+
+    private static Exception _dialogError;
+
+    /// <summary>
+    /// Fails with the error of a dialog's act, if any.
+    /// </summary>
+    internal static void CheckDialogs()
+    {
+        Exception error = _dialogError;
+        _dialogError = null;
+        if (error != null) { ExceptionDispatchInfo.Capture(error).Throw(); }
     }
 
     internal static int FreePort()

@@ -77,10 +77,15 @@ namespace AppBase
             }
         }
 
-        protected override void OnShown(EventArgs e)
+        protected override void OnVisibleChanged(EventArgs e)
         {
-            base.OnShown(e);
-            shown = true;
+            // raised after OnLoad, where the tree is built, has returned (.NET raises Shown only
+            // later through the message queue)
+            base.OnVisibleChanged(e);
+            if (Visible)
+            {
+                shown = true;
+            }
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
