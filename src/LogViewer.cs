@@ -5,6 +5,8 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         this.InitializeComponent();
         this.copyEntriesToClipboardToolStripMenuItem.Image = AppBase.Properties.Resources.Copy;
         this.LogGrid.KeyUp += new System.Windows.Forms.KeyEventHandler(this.LoggerTabPage_KeyUp);
+        // The grid gets the wheel; Ctrl+wheel changes the font in OnMouseWheel.
+        this.LogGrid.MouseWheel += delegate (object sender, System.Windows.Forms.MouseEventArgs e) { this.OnMouseWheel(e); };
         for (int i = 0; i < this.LogGrid.Columns.Count; i++)
         {
             AppBase.FilteredTextBoxColumn column = this.LogGrid.Columns[i] as AppBase.FilteredTextBoxColumn;
