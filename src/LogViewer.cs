@@ -718,6 +718,12 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                             rectangle.Offset(size.Width, 0);
                             rectangle.Width -= size.Width;
                             string text5 = text.Substring(num, text2.Length);
+                            // Mono's TextRenderer leaves the back colour unpainted, so the hit's background is
+                            // filled first.
+                            using (System.Drawing.Brush hitBrush = new System.Drawing.SolidBrush(flag ? color3 : color4))
+                            {
+                                e.Graphics.FillRectangle(hitBrush, rectangle.X, cellBounds.Y, System.Windows.Forms.TextRenderer.MeasureText(e.Graphics, text5, dataGridView.Font, rectangle.Size, LogViewer.TextFlags).Width, cellBounds.Height);
+                            }
                             System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text5, dataGridView.Font, rectangle, flag ? color4 : color3, flag ? color3 : color4, LogViewer.TextFlags);
                             // Advancing by one, not by the hit length, also finds overlapping
                             // hits.

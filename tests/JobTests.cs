@@ -256,7 +256,33 @@ public class JobTests
             Assert.Equal(2, form.logGrid.LogGrid.SelectedRows[0].Index);
             MenuItem(main, 1, 1).PerformClick();
             Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
+
+            Assert.True(HighlightedPixels(form) > 0);
+            Settings.Default.MarkSearchResults = false;
+            try { Assert.Equal(0, HighlightedPixels(form)); }
+            finally { Settings.Default.MarkSearchResults = true; }
         });
+    }
+
+    /// <summary>
+    /// How many pixels of the grid show the search result background.
+    /// </summary>
+    private static int HighlightedPixels(LogViewerForm form)
+    {
+        Control grid = form.logGrid.LogGrid;
+        using (Bitmap bitmap = new Bitmap(grid.Width, grid.Height))
+        {
+            grid.DrawToBitmap(bitmap, new Rectangle(Point.Empty, grid.Size));
+            int count = 0;
+            for (int x = 0; x < bitmap.Width; x++)
+            {
+                for (int y = 0; y < bitmap.Height; y++)
+                {
+                    if (bitmap.GetPixel(x, y).ToArgb() == Settings.Default.SearchResultBackColor.ToArgb()) { count++; }
+                }
+            }
+            return count;
+        }
     }
 
     [Fact]

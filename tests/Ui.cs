@@ -31,6 +31,8 @@ internal static class Ui
             Settings.Default.Reset();
             AppLauncher.InitializeSettings();
             Settings.Default.Ask4SavingReceiverLogs = false;
+            // An exception in an event handler fails the test instead of opening Mono's dialog.
+            Application.ThreadException += delegate (object sender, ThreadExceptionEventArgs e) { _dialogError = e.Exception; };
             _mainForm = new MainForm();
             _mainForm.Show();
             ready.Set();
@@ -56,6 +58,7 @@ internal static class Ui
             foreach (Form child in _mainForm.MdiChildren) { child.Close(); }
         }));
         if (error != null) { ExceptionDispatchInfo.Capture(error).Throw(); }
+        CheckDialogs();
     }
 
     /// <summary>
