@@ -341,10 +341,12 @@ public class JobTests
                 {
                     Ui.SendUdp(port, string.Concat(Enumerable.Range(batch * 200, 200).Select(i => Ui.Event("App", "info", i.ToString()))));
                     int expected = Math.Min((batch + 1) * 200, 1100);
-                    Ui.WaitFor(() => form.GetLoggingEvents().Count == expected);
+                    Ui.WaitFor(() => form.GetEntryCount() == expected);
                 }
                 Assert.Equal("100", form.GetLoggingEvents()[0].message);
                 Assert.Equal("1199", form.GetLoggingEvents()[1099].message);
+                Assert.Equal("100", Ui.Shown(form)[0].message);
+                Assert.Equal("1199", Ui.Shown(form)[1099].message);
             }
             finally { Settings.Default.MaxEventsPerView = 100000; }
         });

@@ -393,6 +393,8 @@ namespace bravelia.TraceListener
                     if (Count > Settings.Default.MaxEventsPerView + lessEntries)
                     {
                         RemoveRange(0, lessEntries);
+                        // Every entry has moved, so the view rebuilds from the first one.
+                        _firstFilteredResult = 0;
                     }
                 }
             }
@@ -430,6 +432,7 @@ namespace bravelia.TraceListener
                 if (Count > Settings.Default.MaxEventsPerView + lessEntries)
                 {
                     RemoveRange(0, lessEntries);
+                    _firstFilteredResult = 0;
                 }
             }
         }
