@@ -19,9 +19,7 @@ public class JobTests
 
     private static string TempFile(string name)
     {
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        return Path.Combine(dir, name);
+        return Path.Combine(Ui.TempDir(), name);
     }
 
     /// <summary>

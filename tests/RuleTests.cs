@@ -18,13 +18,6 @@ public class RuleTests
     private static readonly string AttrClass = StringDecoder.DecodeString(-449272288);
     private static readonly string AttrMethod = StringDecoder.DecodeString(-449272269);
 
-    private static string TempDir()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
-
     private static IList<LogEntry> Parse(string xml)
     {
         return LogEntry.ParseXmlEntries(null, new MemoryStream(Encoding.Default.GetBytes(xml)), new StringContentDict(), null);
@@ -98,7 +91,7 @@ public class RuleTests
     {
         LogEntry full = FullEntry();
         LogEntry bare = new LogEntry { timestamp = new DateTime(2025, 1, 2, 3, 4, 5, 6, DateTimeKind.Local), level = LogLevel.fatal, logger = "sys" };
-        string path = Path.Combine(TempDir(), "saved.xml");
+        string path = Path.Combine(Ui.TempDir(), "saved.xml");
         Ui.Run(main =>
         {
             LoggingEventList list = new LoggingEventList();
@@ -261,7 +254,7 @@ public class RuleTests
     [Fact]
     public void LoadReadsNumberedPredecessorsOldestFirstAndSkipsOtherExtensions()
     {
-        string path = Path.Combine(TempDir(), "app.log");
+        string path = Path.Combine(Ui.TempDir(), "app.log");
         foreach (string suffix in new[] { ".1", ".10", "", ".2", ".bak" })
         {
             File.WriteAllText(path + suffix, Ui.Event("App", "info", "app.log" + suffix));
@@ -275,7 +268,7 @@ public class RuleTests
     public void LoadedListTellsItsReceiverTypeByTheFirstEntrysThread()
     {
         Assert.Equal(ReceiverType.UDP, new LoggingEventList().GetReceiverType());
-        string dir = TempDir();
+        string dir = Ui.TempDir();
         string udp = Ui.Event("App", "info", "udp"), syslog = udp.Replace(" processid=\"1234\"", "");
         var cases = new[] { Tuple.Create(udp + syslog, ReceiverType.UDP), Tuple.Create(syslog + udp, ReceiverType.SYSLOG) };
         foreach (var c in cases)

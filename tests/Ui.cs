@@ -123,6 +123,16 @@ internal static class Ui
         if (error != null) { ExceptionDispatchInfo.Capture(error).Throw(); }
     }
 
+    /// <summary>
+    /// A new empty folder.
+    /// </summary>
+    internal static string TempDir()
+    {
+        string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(dir);
+        return dir;
+    }
+
     internal static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
