@@ -82,6 +82,12 @@ public class JobTests
         });
     }
 
+    private static void Send(TcpClient client, string text)
+    {
+        byte[] bytes = Encoding.Default.GetBytes(text);
+        client.GetStream().Write(bytes, 0, bytes.Length);
+    }
+
     [Fact]
     public void TcpReceiverJoinsSplitReadsAndAcceptsANewConnection()
     {
@@ -90,21 +96,42 @@ public class JobTests
             int port = Ui.FreePort();
             LogViewerForm form = main.OpenReceiver(ReceiverType.TCP, port);
             byte[] bytes = Encoding.Default.GetBytes(Ui.Event("App.Net", "info", "one") + Ui.Event("App.Net", "info", "two"));
+            string big = string.Concat(Enumerable.Repeat(new string('x', 99) + "\n", 3000));
             using (TcpClient client = new TcpClient("127.0.0.1", port))
             {
                 client.GetStream().Write(bytes, 0, 100);
                 Ui.Pump(300);
                 client.GetStream().Write(bytes, 100, bytes.Length - 100);
                 Ui.WaitFor(() => form.GetEntryCount() == 2);
+                // An event the parser rejects is dropped, and the connection goes on reading.
+                Send(client, Ui.Event("App.Net", "info", "no timestamp").Replace("timestamp=\"1765668612000\"", ""));
+                Ui.Pump(300);
+                Send(client, Ui.Event("App.Net", "info", "three"));
+                Ui.WaitFor(() => form.GetEntryCount() == 3);
+                // An event larger than the receive buffer arrives whole.
+                Send(client, Ui.Event("App.Net", "info", big));
+                Ui.WaitFor(() => form.GetEntryCount() == 4);
+                // The sender closes in the middle of an event.
+                Send(client, Ui.Event("App.Net", "info", "cut off").Substring(0, 60));
+                Ui.Pump(300);
             }
             Ui.Pump(500);
             using (TcpClient client = new TcpClient("127.0.0.1", port))
             {
-                bytes = Encoding.Default.GetBytes(Ui.Event("Db", "info", "three"));
-                client.GetStream().Write(bytes, 0, bytes.Length);
-                Ui.WaitFor(() => form.GetEntryCount() == 3);
+                Send(client, Ui.Event("Db", "info", "five"));
+                Ui.WaitFor(() => form.GetEntryCount() == 5);
+                Send(client, Ui.Event("Db", "info", "six"));
+                Ui.WaitFor(() => form.GetEntryCount() == 6);
+                Assert.Equal(new[] { "one", "two", "three", "five", "six" }, Ui.Shown(form).Where(e => e.message != big).Select(e => e.message));
+                Assert.Equal(big, Ui.Shown(form)[3].message);
+
+                // Closing the window closes the connection, and nothing listens on the port any more.
+                form.Close();
+                client.ReceiveTimeout = 5000;
+                Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
             }
-            Assert.Equal(new[] { "one", "two", "three" }, Ui.Shown(form).Select(e => e.message));
+            Ui.Pump(500);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
         });
     }
 

@@ -198,6 +198,7 @@ namespace bravelia.TraceListener
 
         private void Open_UDP_Syslog()
         {
+            UdpClient client = null;
             try
             {
                 // Setting _syslogclosing makes the pending receive callback on the old client stop
@@ -213,7 +214,7 @@ namespace bravelia.TraceListener
                     }
                 }
 
-                var client = new UdpClient();
+                client = new UdpClient();
                 client.Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 client.Client.EnableBroadcast = true;
                 client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -225,15 +226,20 @@ namespace bravelia.TraceListener
                     endPoint = new IPEndPoint(IPAddress.Any, _receiver.Port);
                     client.Client.Bind(endPoint);
                 }
-                // The flag is cleared only after the new client is installed, so callbacks from
-                // the old client still see closing = true.
+                // Callbacks of the old client that complete after this see that it is no longer
+                // _udpClient and stop.
                 lock (this) { _udpClient = client; }
 
                 _syslogclosing = false;
                 UdpTarget udpState = new UdpTarget { RemoteEndPoint = endPoint, Client = client };
                 _udpClient.BeginReceive(new AsyncCallback(OnSyslogUDPMessage), udpState);
             }
-            catch { }
+            catch
+            {
+                // The socket that could not be opened is released, and the caller is told.
+                if (client != null) client.Close();
+                throw;
+            }
         }
 
         /// <summary>
@@ -242,7 +248,8 @@ namespace bravelia.TraceListener
         /// </summary>
         private void AddressChangedCallback(object sender, EventArgs e)
         {
-            Open_UDP_Syslog();
+            try { Open_UDP_Syslog(); }
+            catch { }
         }
 
         private static IPEndPoint TryBindMulticast(UdpClient client, int port)
@@ -260,7 +267,18 @@ namespace bravelia.TraceListener
                         client.JoinMulticastGroup(_multicastAddress, netInterface.Key);
                         return endPoint;
                     }
-                    catch { }
+                    catch
+                    {
+                        // A bound socket cannot be bound again, so one whose join failed is
+                        // replaced by a new one.
+                        if (client.Client.IsBound)
+                        {
+                            client.Client.Close();
+                            client.Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                            client.Client.EnableBroadcast = true;
+                            client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                        }
+                    }
                 }
             }
             // null tells the caller to bind to IPAddress.Any instead.
@@ -307,6 +325,7 @@ namespace bravelia.TraceListener
         private ListenerSettings _receiver;
         UdpClient _udpClient = null;
         private TcpListener _tcpListener = null;
+        private TcpClient _tcpClient = null;
 
         /// <summary>
         /// fetch next UDP message
@@ -354,7 +373,7 @@ namespace bravelia.TraceListener
             finally
             {
                 // set up to fetch next UDP message
-                if (!_syslogclosing) c.BeginReceive(new AsyncCallback(OnSyslogUDPMessage), ar.AsyncState);
+                if (!_syslogclosing && c == _udpClient) c.BeginReceive(new AsyncCallback(OnSyslogUDPMessage), ar.AsyncState);
             }
         }
 
@@ -446,7 +465,7 @@ namespace bravelia.TraceListener
             TcpListener listener = state.TCPListener;
             try
             {
-                state.Client = listener.EndAcceptTcpClient(ar);
+                state.Client = _tcpClient = listener.EndAcceptTcpClient(ar);
                 // The buffer matches the socket's receive buffer size and is reused for every read
                 // on this connection.
                 state.Buffer = new byte[state.Client.Client.ReceiveBufferSize];
@@ -474,6 +493,7 @@ namespace bravelia.TraceListener
         /// </summary>
         private void OnRead(IAsyncResult ar)
         {
+            if (_exiting) return;
             TcpReceiveState state = ar.AsyncState as TcpReceiveState;
             NetworkStream strm = state.Client.GetStream();
             try
@@ -484,7 +504,8 @@ namespace bravelia.TraceListener
                 int nrRead = strm.EndRead(ar) + _syslogHdrOffset;
                 if (nrRead == _syslogHdrOffset)
                 {
-                    // connection has been closed
+                    // connection has been closed; an unfinished event is dropped with it
+                    _syslogHdrOffset = 0;
                     strm.Close();
                     ClientReset(state);
 
@@ -520,8 +541,9 @@ namespace bravelia.TraceListener
                 else
                 {
                     // There is no complete event yet, so everything read is kept and the next read
-                    // appends after it.
+                    // appends after it. A full buffer is doubled for an event larger than it.
                     _syslogHdrOffset = nrRead;
+                    if (nrRead == state.Buffer.Length) Array.Resize(ref state.Buffer, nrRead * 2);
                 }
                 // Zeroing the unused part keeps stale bytes from an earlier read out of the next
                 // decode of the whole buffer.
@@ -537,7 +559,13 @@ namespace bravelia.TraceListener
                 strm.Close();
                 ClientReset(state);
             }
-            catch { }
+            catch (ObjectDisposedException) { } // Receiver was stopped
+            catch
+            {
+                // An event the parser rejects drops what this read completed; reading goes on.
+                Array.Clear(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset);
+                strm.BeginRead(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset, new AsyncCallback(OnRead), state);
+            }
         }
 
         internal StringContentDict GetContentDict()
@@ -571,6 +599,7 @@ namespace bravelia.TraceListener
                     rtValue = true;
                     _tcpListener.Server.Close();
                     _tcpListener.Stop();
+                    if (_tcpClient != null) _tcpClient.Close();
                 }
             }
             return rtValue;
