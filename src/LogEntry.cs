@@ -119,9 +119,9 @@ internal sealed class LogEntry
             // from there when no endpoint is given.
             xtw.WriteAttributeString(cAttrFile, host);
         }
-        // Milliseconds since 1970-01-01. Example: 1970-01-01 00:00:01.5 is 15,000,000 ticks, which
-        // is written as 1500.
-        long ticks = (timestamp.Ticks - Epoche.Ticks) / 10000;
+        // Milliseconds since 1970-01-01 UTC; local times (syslog, receive time) are turned to UTC
+        // first. Example: 1970-01-01 00:00:01.5 is 15,000,000 ticks, which is written as 1500.
+        long ticks = ((timestamp.Kind == DateTimeKind.Local ? timestamp.ToUniversalTime() : timestamp).Ticks - Epoche.Ticks) / 10000;
         xtw.WriteAttributeString(cAttrTimestamp, ticks.ToString());
         xtw.WriteAttributeString(cAttrLogLevel, level.ToString());
         xtw.WriteAttributeString(cAttrProcessId, thread);

@@ -92,27 +92,39 @@ public class RuleTests
         LogEntry full = FullEntry();
         LogEntry bare = new LogEntry { timestamp = new DateTime(2025, 1, 2, 3, 4, 5, 6, DateTimeKind.Local), level = LogLevel.fatal, logger = "sys" };
         string path = Path.Combine(Ui.TempDir(), "saved.xml");
-        Ui.Run(main =>
+        // A local time (syslog, receive time) keeps its time where local time is not UTC.
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+        TimeZoneInfo.ClearCachedData();
+        try
         {
-            LoggingEventList list = new LoggingEventList();
-            list.AddRange(new[] { full, bare });
-            Assert.Equal(path, list.SaveFile(main, path));
-        });
-        LoggingEventList read = new LoggingEventList();
-        Assert.Equal(2, read.LoadLogFiles(path));
-        for (int i = 0; i < 2; i++)
+            Ui.Run(main =>
+            {
+                LoggingEventList list = new LoggingEventList();
+                list.AddRange(new[] { full, bare });
+                Assert.Equal(path, list.SaveFile(main, path));
+            });
+            LoggingEventList read = new LoggingEventList();
+            Assert.Equal(2, read.LoadLogFiles(path));
+            for (int i = 0; i < 2; i++)
+            {
+                LogEntry expected = i == 0 ? full : bare, actual = read[i];
+                Assert.Equal(expected.host, actual.host);
+                Assert.Equal(expected.logger, actual.logger);
+                Assert.Equal(expected.level, actual.level);
+                Assert.Equal(expected.timestamp.ToLocalTime(), actual.timestamp.ToLocalTime());
+                Assert.Equal(expected.thread, actual.thread);
+                Assert.Equal(expected.message, actual.message);
+                Assert.Equal(expected.properties, actual.properties);
+                Assert.Equal(expected.stacktrace, actual.stacktrace);
+                Assert.Equal(expected.data, actual.data);
+                Assert.Equal(expected.receiver?.ToString(), actual.receiver?.ToString());
+            }
+        }
+        finally
         {
-            LogEntry expected = i == 0 ? full : bare, actual = read[i];
-            Assert.Equal(expected.host, actual.host);
-            Assert.Equal(expected.logger, actual.logger);
-            Assert.Equal(expected.level, actual.level);
-            Assert.Equal(expected.timestamp, actual.timestamp);
-            Assert.Equal(expected.thread, actual.thread);
-            Assert.Equal(expected.message, actual.message);
-            Assert.Equal(expected.properties, actual.properties);
-            Assert.Equal(expected.stacktrace, actual.stacktrace);
-            Assert.Equal(expected.data, actual.data);
-            Assert.Equal(expected.receiver?.ToString(), actual.receiver?.ToString());
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
         }
     }
 
