@@ -155,7 +155,7 @@ internal sealed partial class DetailsPanel : UserControl
             for (int i = 0; i < lines.Length; i++)
             {
                 sb.Append(@"\tab ");
-                string line = lines[i];
+                string line = replaceMBphrases(lines[i]);
                 int idxPos1;
                 if (-1 != (idxPos1 = line.LastIndexOf(" @ ")))
                 {
@@ -163,11 +163,11 @@ internal sealed partial class DetailsPanel : UserControl
                     if (-1 != (idxPos2 = line.LastIndexOf(" , line ")))
                     {
                         StringBuilder sbLine = new StringBuilder();
-                        sbLine.AppendFormat(@"{0} {{\ul {{\b {1}\tab {2}\tab {3}}}}}", line.Substring(0, idxPos1), AppBase.Properties.Resources.strFileDoc, line.Substring(idxPos1 + 4, idxPos2 - (idxPos1 + 4)), line.Substring(idxPos2).Replace(StringDecoder.DecodeString(-449268974), string.Empty));
+                        sbLine.AppendFormat(@"{0} {{\ul {{\b {1}\tab {2}\tab {3}}}}}", line.Substring(0, idxPos1), AppBase.Properties.Resources.strFileDoc, line.Substring(idxPos1 + 3, idxPos2 - (idxPos1 + 3)), line.Substring(idxPos2).Replace(StringDecoder.DecodeString(-449268974), string.Empty));
                         line = sbLine.ToString();
                     }
                 }
-                sb.Append(replaceMBphrases(line));
+                sb.Append(line);
                 sb.Append(@"\par ");
             }
             sb.Append(@"}");
@@ -269,7 +269,7 @@ internal sealed partial class DetailsPanel : UserControl
             int lidx;
             if (-1 != (lidx = fileName.LastIndexOf(" , line ")))
             {
-                uint.TryParse(fileName.Substring(lidx + 5), out line);
+                uint.TryParse(fileName.Substring(lidx + 8), out line);
                 fileName = fileName.Substring(0, lidx);
             }
             else if (mCurrentEvent.receiver != null && mCurrentEvent.receiver.FilePath == fileName)

@@ -219,6 +219,16 @@ public class JobTests
             Assert.Contains("0x4D2", text);
             Assert.Contains("alpha line one", text);
             Assert.Contains("line two", text);
+
+            // A call stack line's file and line show as formatted text, not as RTF codes.
+            string path = TempFile("stack.log");
+            File.WriteAllText(path, Ui.Event("App", "error", "failed", inner: "<log4j:throwable><![CDATA[at App.Run() @ /src/{app}.cs , line 42]]></log4j:throwable>"));
+            LogViewerForm stack = main.OpenLogFile(path);
+            stack.logGrid.LogGrid.ClearSelection();
+            stack.logGrid.LogGrid.Rows[0].Selected = true;
+            text = Ui.Find<AppBase.ExRichTextbox>(stack).Text;
+            Assert.Contains("/src/{app}.cs", text);
+            Assert.DoesNotContain(@"\ul", text);
         });
     }
 
