@@ -802,9 +802,10 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         }
         System.Drawing.Size size   = System.Windows.Forms.TextRenderer.MeasureText(text, dataGridView.Font);
         int num    = dataGridView.Columns[e.ColumnIndex].Width;
-        if (e.ColumnIndex == 0)
+        if (e.ColumnIndex == 1)
         {
-            // Column 0 loses the width of the image less 2 px before the comparison.
+            // The level column, where the icon is drawn, loses the width of the image less 2 px
+            // before the comparison.
             num -= UiText.GetMessage16Image().Width - 2;
         }
         if (size.Width > num)

@@ -335,8 +335,8 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         LogEntry le2 = _logEventList[nextIndex];
         // The absolute difference, so the selection order does not matter.
         TimeSpan ts = le1.timestamp > le2.timestamp ? le1.timestamp - le2.timestamp : le2.timestamp - le1.timestamp;
-        // Days are not part of the text. Example: a 1 h 2 min 3.250 s gap gives "1:2:3.250".
-        return string.Format("{0}:{1}:{2}.{3}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
+        // Days are not part of the text. Example: a 1 h 2 min 3.050 s gap gives "1:2:3.050".
+        return string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
     }
     #endregion
     #region private void loggerGrid_CurrentCellChanged(object sender, EventArgs e)

@@ -359,6 +359,10 @@ public class JobTests
             Assert.Contains("3", status.Items[1].Text);
             Assert.Equal("App.Net", status.Items[2].Text);
             Assert.Equal("0:0:1.500", status.Items[3].Text);
+            form.logGrid.LogGrid.Rows[1].Selected = false;
+            form.logGrid.LogGrid.Rows[2].Selected = true;
+            Ui.Pump(600);
+            Assert.Equal("0:0:2.000", status.Items[3].Text);
         });
     }
 
