@@ -150,7 +150,16 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                 switch (bravelia.TraceListener.Properties.Settings.Default.FindUseIndex)
                 {
                 case 0:
-                    _findRegex = new System.Text.RegularExpressions.Regex(bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0], bravelia.TraceListener.Properties.Settings.Default.FindMatchCase ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    try
+                    {
+                        _findRegex = new System.Text.RegularExpressions.Regex(bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0], bravelia.TraceListener.Properties.Settings.Default.FindMatchCase ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    }
+                    catch (System.ArgumentException ex)
+                    {
+                        // A pattern that is no valid regular expression finds nothing.
+                        System.Windows.Forms.MessageBox.Show(this, ex.Message, System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        return 0;
+                    }
                     for (int i = 0; i < this._logEntries.Count; i++)
                     {
                         LogEntry entry = this._logEntries[i];

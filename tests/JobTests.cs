@@ -296,6 +296,22 @@ public class JobTests
             Settings.Default.MarkSearchResults = false;
             try { Assert.Equal(0, HighlightedPixels(form)); }
             finally { Settings.Default.MarkSearchResults = true; }
+
+            // A regular expression finds the rows the filter shows.
+            form.SelectTreeNode(Separator + "Db");
+            Settings.Default.FindUse = true;
+            Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "al+pha" };
+            try
+            {
+                Assert.Equal(1, form.ApplyGridOption(false));
+                Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
+                // A pattern that is no regular expression is reported and finds nothing.
+                Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "(" };
+                Ui.OnDialog<Form>(message => message.Close());
+                Assert.Equal(0, form.ApplyGridOption(false));
+                Ui.CheckDialogs();
+            }
+            finally { Settings.Default.FindUse = false; }
         });
     }
 
