@@ -106,11 +106,14 @@ public class JobTests
                 // An event the parser rejects is dropped, and the connection goes on reading.
                 Send(client, Ui.Event("App.Net", "info", "no timestamp").Replace("timestamp=\"1765668612000\"", ""));
                 Ui.Pump(300);
-                Send(client, Ui.Event("App.Net", "info", "three"));
+                // Characters of more than one byte keep the next event whole.
+                Send(client, Ui.Event("App.Net", "info", "Gr\u00fc\u00dfe aus K\u00f6ln"));
                 Ui.WaitFor(() => form.GetEntryCount() == 3);
+                Send(client, Ui.Event("App.Net", "info", "three"));
+                Ui.WaitFor(() => form.GetEntryCount() == 4);
                 // An event larger than the receive buffer arrives whole.
                 Send(client, Ui.Event("App.Net", "info", big));
-                Ui.WaitFor(() => form.GetEntryCount() == 4);
+                Ui.WaitFor(() => form.GetEntryCount() == 5);
                 // The sender closes in the middle of an event.
                 Send(client, Ui.Event("App.Net", "info", "cut off").Substring(0, 60));
                 Ui.Pump(300);
@@ -119,11 +122,11 @@ public class JobTests
             using (TcpClient client = new TcpClient("127.0.0.1", port))
             {
                 Send(client, Ui.Event("Db", "info", "five"));
-                Ui.WaitFor(() => form.GetEntryCount() == 5);
-                Send(client, Ui.Event("Db", "info", "six"));
                 Ui.WaitFor(() => form.GetEntryCount() == 6);
-                Assert.Equal(new[] { "one", "two", "three", "five", "six" }, Ui.Shown(form).Where(e => e.message != big).Select(e => e.message));
-                Assert.Equal(big, Ui.Shown(form)[3].message);
+                Send(client, Ui.Event("Db", "info", "six"));
+                Ui.WaitFor(() => form.GetEntryCount() == 7);
+                Assert.Equal(new[] { "one", "two", "Gr\u00fc\u00dfe aus K\u00f6ln", "three", "five", "six" }, Ui.Shown(form).Where(e => e.message != big).Select(e => e.message));
+                Assert.Equal(big, Ui.Shown(form)[4].message);
 
                 // Closing the window closes the connection, and nothing listens on the port any more.
                 form.Close();

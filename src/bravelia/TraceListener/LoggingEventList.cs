@@ -525,11 +525,12 @@ namespace bravelia.TraceListener
                     if (xmlMessage.Length > tailPosition + OBJECT_SEP.Length)
                     {
                         int tailLength = tailPosition + OBJECT_SEP.Length;
-                        string remainder = xmlMessage.Substring(tailLength, nrRead - tailLength);
-                        Array.Copy(Encoding.Default.GetBytes(remainder), state.Buffer, remainder.Length);
+                        // The remainder is counted in bytes, as a character may take more than one.
+                        int remainderLength = nrRead - Encoding.Default.GetByteCount(xmlMessage.Substring(0, tailLength));
+                        Array.Copy(state.Buffer, nrRead - remainderLength, state.Buffer, 0, remainderLength);
                         workbuffer = Encoding.Default.GetBytes(xmlMessage.Substring(0, tailLength));
-                        // A one-character remainder is dropped and reading restarts at offset 0.
-                        _syslogHdrOffset = 1 == remainder.Length ? 0 : remainder.Length;
+                        // A one-byte remainder is dropped and reading restarts at offset 0.
+                        _syslogHdrOffset = 1 == remainderLength ? 0 : remainderLength;
                     }
                     else
                     {
