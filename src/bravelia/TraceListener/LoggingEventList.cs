@@ -215,9 +215,7 @@ namespace bravelia.TraceListener
                 }
 
                 client = new UdpClient();
-                client.Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                client.Client.EnableBroadcast = true;
-                client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                client.Client = NewSyslogSocket();
                 // The socket is bound to a 192.168.* interface and joined to the multicast group
                 // when possible. Otherwise it falls back to listening on all addresses.
                 IPEndPoint endPoint = TryBindMulticast(client, _receiver.Port);
@@ -252,6 +250,17 @@ namespace bravelia.TraceListener
             catch { }
         }
 
+        /// <summary>
+        /// An unbound syslog socket that takes broadcasts and shares its port.
+        /// </summary>
+        private static Socket NewSyslogSocket()
+        {
+            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            socket.EnableBroadcast = true;
+            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            return socket;
+        }
+
         private static IPEndPoint TryBindMulticast(UdpClient client, int port)
         {
             foreach (var netInterface in IPHelper.getEthernetInterfaces(true))
@@ -274,9 +283,7 @@ namespace bravelia.TraceListener
                         if (client.Client.IsBound)
                         {
                             client.Client.Close();
-                            client.Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                            client.Client.EnableBroadcast = true;
-                            client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                            client.Client = NewSyslogSocket();
                         }
                     }
                 }
@@ -525,10 +532,10 @@ namespace bravelia.TraceListener
                     if (xmlMessage.Length > tailPosition + OBJECT_SEP.Length)
                     {
                         int tailLength = tailPosition + OBJECT_SEP.Length;
-                        // The remainder is counted in bytes, as a character may take more than one.
-                        int remainderLength = nrRead - Encoding.Default.GetByteCount(xmlMessage.Substring(0, tailLength));
-                        Array.Copy(state.Buffer, nrRead - remainderLength, state.Buffer, 0, remainderLength);
                         workbuffer = Encoding.Default.GetBytes(xmlMessage.Substring(0, tailLength));
+                        // The remainder is counted in bytes, as a character may take more than one.
+                        int remainderLength = nrRead - workbuffer.Length;
+                        Array.Copy(state.Buffer, workbuffer.Length, state.Buffer, 0, remainderLength);
                         // A one-byte remainder is dropped and reading restarts at offset 0.
                         _syslogHdrOffset = 1 == remainderLength ? 0 : remainderLength;
                     }
@@ -546,10 +553,7 @@ namespace bravelia.TraceListener
                     _syslogHdrOffset = nrRead;
                     if (nrRead == state.Buffer.Length) Array.Resize(ref state.Buffer, nrRead * 2);
                 }
-                // Zeroing the unused part keeps stale bytes from an earlier read out of the next
-                // decode of the whole buffer.
-                Array.Clear(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset);
-                strm.BeginRead(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset, new AsyncCallback(OnRead), state);
+                ReadNext(strm, state);
             }
             catch (IOException)
             {
@@ -564,9 +568,19 @@ namespace bravelia.TraceListener
             catch
             {
                 // An event the parser rejects drops what this read completed; reading goes on.
-                Array.Clear(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset);
-                strm.BeginRead(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset, new AsyncCallback(OnRead), state);
+                ReadNext(strm, state);
             }
+        }
+
+        /// <summary>
+        /// Reads on after the kept leftover at the start of the buffer.
+        /// </summary>
+        private void ReadNext(NetworkStream strm, TcpReceiveState state)
+        {
+            // Zeroing the unused part keeps stale bytes from an earlier read out of the next
+            // decode of the whole buffer.
+            Array.Clear(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset);
+            strm.BeginRead(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset, new AsyncCallback(OnRead), state);
         }
 
         internal StringContentDict GetContentDict()
