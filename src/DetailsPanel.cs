@@ -174,41 +174,41 @@ internal sealed partial class DetailsPanel : UserControl
         }
 
         //-- location ------------
-        if (mCurrentEvent.receiver != null
-            && mCurrentEvent.receiver.IsValid())
+        if (mCurrentEvent.location != null
+            && mCurrentEvent.location.IsValid())
         {
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(UiText.strLocation());
             sb.Append(@"\tab ");
             sb.Append(@"\par ");
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.FilePath))
+            if (!string.IsNullOrEmpty(mCurrentEvent.location.filePath))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strFile());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.receiver.FilePath));
+                sb.Append(replaceMBphrases(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.location.filePath));
                 sb.Append(@"\par ");
             }
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.className))
+            if (!string.IsNullOrEmpty(mCurrentEvent.location.className))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strClass());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.receiver.className));
+                sb.Append(replaceMBphrases(mCurrentEvent.location.className));
                 sb.Append(@"\par ");
             }
-            if (!string.IsNullOrEmpty(mCurrentEvent.receiver.methodName))
+            if (!string.IsNullOrEmpty(mCurrentEvent.location.methodName))
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strMethod());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.receiver.methodName));
+                sb.Append(replaceMBphrases(mCurrentEvent.location.methodName));
                 sb.Append(@"\par ");
             }
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(UiText.strLine());
             sb.Append(@"\tab ");
-            sb.Append(replaceMBphrases(mCurrentEvent.receiver.LineNumber.ToString()));
+            sb.Append(replaceMBphrases(mCurrentEvent.location.lineNumber.ToString()));
             sb.Append(@"\par ");
         }
 
@@ -272,9 +272,9 @@ internal sealed partial class DetailsPanel : UserControl
                 uint.TryParse(fileName.Substring(lidx + 8), out line);
                 fileName = fileName.Substring(0, lidx);
             }
-            else if (mCurrentEvent.receiver != null && mCurrentEvent.receiver.FilePath == fileName)
+            else if (mCurrentEvent.location != null && mCurrentEvent.location.filePath == fileName)
             {
-                line = mCurrentEvent.receiver.LineNumber;
+                line = mCurrentEvent.location.lineNumber;
             }
 
             // file exists

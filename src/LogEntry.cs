@@ -25,7 +25,7 @@ internal sealed class LogEntry
     internal string host;
     internal DateTime timestamp;
     internal LogLevel level;
-    internal CallSiteInfo receiver;
+    internal CallSiteInfo location;
     internal Dictionary<string, string> properties;
     internal string logger = String.Empty;
     internal string thread = String.Empty;
@@ -40,7 +40,7 @@ internal sealed class LogEntry
     private static readonly string cAttrTimestamp = "timestamp";
     private static readonly string cAttrLogLevel = "loglevel";
     private static readonly string cAttrProcessId = "processid";
-    private static readonly string cAttrNamespace = StringDecoder.DecodeString(-449272236);
+    private static readonly string cAttrFilePath = StringDecoder.DecodeString(-449272236);
     private static readonly string cAttrClass = StringDecoder.DecodeString(-449272288);
     private static readonly string cAttrMethod = StringDecoder.DecodeString(-449272269);
     private static readonly string cAttrLineNumber = "linenumber";
@@ -156,13 +156,13 @@ internal sealed class LogEntry
             xtw.WriteFullEndElement();
         }
 
-        if (receiver != null)
+        if (location != null)
         {
             xtw.WriteStartElement(UiText.cLocationInfo);
-            xtw.WriteAttributeString(cAttrNamespace, receiver.namespaceName);
-            xtw.WriteAttributeString(cAttrClass, receiver.className);
-            xtw.WriteAttributeString(cAttrMethod, receiver.methodName);
-            xtw.WriteAttributeString(cAttrLineNumber, receiver.lineNumber.ToString());
+            xtw.WriteAttributeString(cAttrFilePath, location.filePath);
+            xtw.WriteAttributeString(cAttrClass, location.className);
+            xtw.WriteAttributeString(cAttrMethod, location.methodName);
+            xtw.WriteAttributeString(cAttrLineNumber, location.lineNumber.ToString());
             xtw.WriteEndElement();
         }
 
@@ -176,12 +176,12 @@ internal sealed class LogEntry
         switch (receiverType)
         {
             case ReceiverType.UDP:
-            // Empty receiver or exception fields still emit ';', so every line has the same number
+            // Empty location or exception fields still emit ';', so every line has the same number
             // of fields.
             case ReceiverType.TCP: sb.AppendFormat(UiText.cUdpMessageFile, timestamp.ToString(UiText.DateTimeMSFormat, _format), timestamp.ToString(UiText.cTimeMSFormat), host, level.ToString(), logger, thread, message);
-                if (receiver != null && receiver.IsValid())
+                if (location != null && location.IsValid())
                 {
-                    sb.Append(string.Format("{0};", receiver));
+                    sb.Append(string.Format("{0};", location));
                 }
                 else { sb.Append(';'); }
                 sb.Append(!string.IsNullOrEmpty(stacktrace) ? "ExceptionText: " + stacktrace + StringDecoder.DecodeString(-449271955) : ";");
@@ -205,9 +205,9 @@ internal sealed class LogEntry
                 sb.AppendFormat(UiText.cUdpMessageClipboard, timestamp.ToString(UiText.DateTimeMSFormat, _format),
                     timestamp.ToString(UiText.cTimeMSFormat),
                     host, level.ToString(), logger, thread, message);
-                if (receiver != null && receiver.IsValid())
+                if (location != null && location.IsValid())
                 {
-                    sb.Append(string.Format("{0}\t", receiver));
+                    sb.Append(string.Format("{0}\t", location));
                 }
                 else { sb.Append('\t'); }
                 if (!string.IsNullOrEmpty(stacktrace))
@@ -318,16 +318,16 @@ internal sealed class LogEntry
                                 }
                                 else if (UiText.cLocationInfo == nodename)
                                 {
-                                    le.receiver = new CallSiteInfo();
-                                    le.receiver.namespaceName = xtr.GetAttribute(cAttrNamespace);
-                                    _contentDict.getString(ref le.receiver.namespaceName);
-                                    le.receiver.className = xtr.GetAttribute(cAttrClass);
-                                    _contentDict.getString(ref le.receiver.className);
-                                    le.receiver.methodName = xtr.GetAttribute(cAttrMethod);
-                                    _contentDict.getString(ref le.receiver.methodName);
+                                    le.location = new CallSiteInfo();
+                                    le.location.filePath = xtr.GetAttribute(cAttrFilePath);
+                                    _contentDict.getString(ref le.location.filePath);
+                                    le.location.className = xtr.GetAttribute(cAttrClass);
+                                    _contentDict.getString(ref le.location.className);
+                                    le.location.methodName = xtr.GetAttribute(cAttrMethod);
+                                    _contentDict.getString(ref le.location.methodName);
 
                                     // An unparsable line number leaves 0.
-                                    uint.TryParse(xtr.GetAttribute(cAttrLineNumber), out le.receiver.lineNumber);
+                                    uint.TryParse(xtr.GetAttribute(cAttrLineNumber), out le.location.lineNumber);
                                 }
                                 else if (UiText.cExceptionText == nodename)
                                 {
@@ -499,7 +499,7 @@ internal sealed class LogEntry
                 s = this.message;
                 break;
             case 6:
-                s = this.receiver != null ? this.receiver.ToString() : string.Empty;
+                s = this.location != null ? this.location.ToString() : string.Empty;
                 break;
             case 7:
                 s = this.stacktrace;

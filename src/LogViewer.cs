@@ -250,7 +250,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             bool flag  = -1 != this.LogGrid.Rows.GetNextRow(firstRow, System.Windows.Forms.DataGridViewElementStates.Selected);
             LogEntry entry = this._logEntries[firstRow];
             this.copyContentsToolStripMenuItem.Enabled = (!flag && !string.IsNullOrEmpty(entry.logger));
-            this.openLogFileInNPPToolStripMenuItem.Enabled = (!flag && entry.receiver != null && !string.IsNullOrEmpty(entry.receiver.FilePath) && System.IO.File.Exists(entry.receiver.FilePath));
+            this.openLogFileInNPPToolStripMenuItem.Enabled = (!flag && entry.location != null && !string.IsNullOrEmpty(entry.location.filePath) && System.IO.File.Exists(entry.location.filePath));
             this.copyEntriesToClipboardToolStripMenuItem.Text = AppBase.Properties.Resources.strCopy;
             this.copyEntriesToClipboardToolStripMenuItem.ShortcutKeyDisplayString = "Ctrl+C";
             this.copyEntriesToClipboardToolStripMenuItem.Enabled = true;
@@ -340,8 +340,8 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         lock (this._loggingEvents)
         {
             LogEntry entry = this._logEntries[firstRow];
-            num  = entry.receiver.LineNumber;
-            text = entry.receiver.FilePath;
+            num  = entry.location.lineNumber;
+            text = entry.location.filePath;
         }
         if (string.IsNullOrEmpty(text) || !System.IO.File.Exists(text))
         {
@@ -789,7 +789,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             text = entrySafe.message;
             break;
         case 6:
-            text = ((entrySafe.receiver != null) ? entrySafe.receiver.ToString() : string.Empty);
+            text = ((entrySafe.location != null) ? entrySafe.location.ToString() : string.Empty);
             break;
         case 7:
             text = entrySafe.stacktrace;

@@ -47,7 +47,7 @@ public class RuleTests
             properties = new Dictionary<string, string> { { "user", "bob" }, { "k 2", "a<\"b\">&" } },
             stacktrace = "at App.Run()\n  at App.Main()",
             data = "ctx & <more>",
-            receiver = new CallSiteInfo { namespaceName = @"C:\src\App.cs", className = "App.Server", methodName = "Run", lineNumber = 42 },
+            location = new CallSiteInfo { filePath = @"C:\src\App.cs", className = "App.Server", methodName = "Run", lineNumber = 42 },
         };
     }
 
@@ -67,16 +67,16 @@ public class RuleTests
         Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, 500), one.timestamp);
         Assert.Equal("one", one.message);
         Assert.Equal(new Dictionary<string, string> { { "user", "bob" }, { "id", "7" } }, one.properties);
-        Assert.Equal(@"C:\src\A.cs", one.receiver.namespaceName);
-        Assert.Equal("App.Server", one.receiver.className);
-        Assert.Equal("Run", one.receiver.methodName);
-        Assert.Equal(42u, one.receiver.lineNumber);
+        Assert.Equal(@"C:\src\A.cs", one.location.filePath);
+        Assert.Equal("App.Server", one.location.className);
+        Assert.Equal("Run", one.location.methodName);
+        Assert.Equal(42u, one.location.lineNumber);
         Assert.Equal("boom", one.stacktrace);
         Assert.Equal("ctx", one.data);
         Assert.Equal("0x4D2", one.thread);
         Assert.Equal("0x1f", two.thread);
         Assert.Null(two.properties);
-        Assert.Null(two.receiver);
+        Assert.Null(two.location);
     }
 
     [Fact]
@@ -118,7 +118,7 @@ public class RuleTests
                 Assert.Equal(expected.properties, actual.properties);
                 Assert.Equal(expected.stacktrace, actual.stacktrace);
                 Assert.Equal(expected.data, actual.data);
-                Assert.Equal(expected.receiver?.ToString(), actual.receiver?.ToString());
+                Assert.Equal(expected.location?.ToString(), actual.location?.ToString());
             }
         }
         finally
@@ -196,7 +196,7 @@ public class RuleTests
         var values = new Dictionary<string, string>
         {
             { "Date", "2025-12-13" }, { "Host", entry.host }, { "Level", "warn" }, { "Logger", entry.logger },
-            { "Thread", entry.thread }, { "Message", entry.message }, { "Location", entry.receiver.ToString() }, { "Exception", "" },
+            { "Thread", entry.thread }, { "Message", entry.message }, { "Location", entry.location.ToString() }, { "Exception", "" },
         };
         var cases = new[]
         {
@@ -220,7 +220,7 @@ public class RuleTests
         }
 
         entry.stacktrace = "boom";
-        entry.receiver = null;
+        entry.location = null;
         foreach (var line in new[] { entry.FormatForReceiver(ReceiverType.UDP).Split(';'), entry.FormatForClipboard(ReceiverType.UDP).Split('\t') })
         {
             Assert.Equal(string.Empty, line[7]);
