@@ -51,7 +51,7 @@ internal sealed class LogEntry
     /// <summary>
     /// DateTimeKind.Unspecified, so parsed XML timestamps carry no kind.
     /// </summary>
-    private static DateTime Epoche = new DateTime(1970, 1, 1);
+    private static DateTime Epoch = new DateTime(1970, 1, 1);
     private static System.Xml.XmlNamespaceManager _xmlNamespaceManager =
         new System.Xml.XmlNamespaceManager(new System.Xml.NameTable());
     private static System.Xml.XmlParserContext _xmlParserContext =
@@ -60,7 +60,7 @@ internal sealed class LogEntry
     /// A fixed culture keeps syslog parsing and the date part of the file and clipboard text
     /// independent of the machine culture.
     /// </summary>
-    private static CultureInfo _format = CultureInfo.InvariantCulture;
+    private static CultureInfo _culture = CultureInfo.InvariantCulture;
 
     #region internal MatchCollection GetMatches()
     internal MatchCollection GetMatches()
@@ -121,7 +121,7 @@ internal sealed class LogEntry
         }
         // Milliseconds since 1970-01-01 UTC; local times (syslog, receive time) are turned to UTC
         // first. Example: 1970-01-01 00:00:01.5 is 15,000,000 ticks, which is written as 1500.
-        long ticks = ((timestamp.Kind == DateTimeKind.Local ? timestamp.ToUniversalTime() : timestamp).Ticks - Epoche.Ticks) / 10000;
+        long ticks = ((timestamp.Kind == DateTimeKind.Local ? timestamp.ToUniversalTime() : timestamp).Ticks - Epoch.Ticks) / TimeSpan.TicksPerMillisecond;
         xtw.WriteAttributeString(cAttrTimestamp, ticks.ToString());
         xtw.WriteAttributeString(cAttrLogLevel, level.ToString());
         xtw.WriteAttributeString(cAttrProcessId, thread);
@@ -151,7 +151,7 @@ internal sealed class LogEntry
         if (!string.IsNullOrEmpty(data))
         {
             // data round-trips through this element. ParseXmlEntries reads it back into data.
-            xtw.WriteStartElement(UiText.cLineNumber);
+            xtw.WriteStartElement(UiText.cNdc);
             xtw.WriteValue(data);
             xtw.WriteFullEndElement();
         }
@@ -178,7 +178,7 @@ internal sealed class LogEntry
             case ReceiverType.UDP:
             // Empty location or exception fields still emit ';', so every line has the same number
             // of fields.
-            case ReceiverType.TCP: sb.AppendFormat(UiText.cUdpMessageFile, timestamp.ToString(UiText.DateTimeMSFormat, _format), timestamp.ToString(UiText.cTimeMSFormat), host, level.ToString(), logger, thread, message);
+            case ReceiverType.TCP: sb.AppendFormat(UiText.cUdpMessageFile, timestamp.ToString(UiText.cDateFormat, _culture), timestamp.ToString(UiText.cTimeMSFormat), host, level.ToString(), logger, thread, message);
                 if (location != null && location.IsValid())
                 {
                     sb.Append(string.Format("{0};", location));
@@ -186,7 +186,7 @@ internal sealed class LogEntry
                 else { sb.Append(';'); }
                 sb.Append(!string.IsNullOrEmpty(stacktrace) ? "ExceptionText: " + stacktrace + StringDecoder.DecodeString(-449271955) : ";");
                 break;
-            case ReceiverType.SYSLOG: sb.AppendFormat(UiText.cSyslogMessageFile, timestamp.ToString(UiText.DateTimeMSFormat, _format), timestamp.ToString(UiText.cSyslogTimeFormat), host, level.ToString(), logger, message);
+            case ReceiverType.SYSLOG: sb.AppendFormat(UiText.cSyslogMessageFile, timestamp.ToString(UiText.cDateFormat, _culture), timestamp.ToString(UiText.cSyslogTimeFormat), host, level.ToString(), logger, message);
                 break;
         }
         // Any other receiver type yields just this newline.
@@ -202,7 +202,7 @@ internal sealed class LogEntry
         {
             case ReceiverType.UDP:
             case ReceiverType.TCP:
-                sb.AppendFormat(UiText.cUdpMessageClipboard, timestamp.ToString(UiText.DateTimeMSFormat, _format),
+                sb.AppendFormat(UiText.cUdpMessageClipboard, timestamp.ToString(UiText.cDateFormat, _culture),
                     timestamp.ToString(UiText.cTimeMSFormat),
                     host, level.ToString(), logger, thread, message);
                 if (location != null && location.IsValid())
@@ -216,7 +216,7 @@ internal sealed class LogEntry
                 }
                 else { sb.Append('\t'); }
                 break;
-            case ReceiverType.SYSLOG: sb.AppendFormat(UiText.cSyslogMessageClipboard, timestamp.ToString(UiText.DateTimeMSFormat, _format), timestamp.ToString(UiText.cSyslogTimeFormat), host, level.ToString(), logger, message);
+            case ReceiverType.SYSLOG: sb.AppendFormat(UiText.cSyslogMessageClipboard, timestamp.ToString(UiText.cDateFormat, _culture), timestamp.ToString(UiText.cSyslogTimeFormat), host, level.ToString(), logger, message);
                 break;
         }
         // No line terminator, unlike FormatForReceiver.
@@ -262,7 +262,7 @@ internal sealed class LogEntry
                     // A missing or non-numeric timestamp throws here, outside the XmlException
                     // handler, which ends the whole parse.
                     ulong ticks = ulong.Parse(xtr.GetAttribute(cAttrTimestamp));
-                    le.timestamp = Epoche + new TimeSpan((long)ticks * 10000);
+                    le.timestamp = Epoch + new TimeSpan((long)ticks * TimeSpan.TicksPerMillisecond);
                     le.thread = xtr.GetAttribute(cAttrProcessId);
                     try // avoid uint.Parse Exception
                     {
@@ -335,7 +335,7 @@ internal sealed class LogEntry
                                     le.stacktrace = xtr.Value;
                                     _contentDict.getString(ref le.stacktrace);
                                 }
-                                else if (UiText.cLineNumber == nodename)
+                                else if (UiText.cNdc == nodename)
                                 {
                                     xtr.Read();
                                     le.data = xtr.Value;
@@ -358,7 +358,7 @@ internal sealed class LogEntry
     }
     #endregion
     #region internal static LogEntry ParseSyslogEntry(...)
-    internal static LogEntry ParseSyslogEntry(IPEndPoint ep, int priority, int facility, string message, StringContentDict contentDict, LogMessageHandler loggerNameSetter)
+    internal static LogEntry ParseSyslogEntry(IPEndPoint ep, int severity, int facility, string message, StringContentDict contentDict, LogMessageHandler loggerNameSetter)
     {
 
         LogEntry logEvent = new LogEntry();
@@ -368,7 +368,7 @@ internal sealed class LogEntry
             _contentDict.getString(ref logEvent.host);
         }
         // Syslog severities 0–7 map to levels. Any other value keeps the default LogLevel.
-        switch (priority)
+        switch (severity)
         {
             case 7: // debug message => equals log4j.Level.LEVEL_DEBUG
                 logEvent.level = LogLevel.debug;
@@ -396,7 +396,7 @@ internal sealed class LogEntry
         DateTime timestamp = DateTime.MinValue;
         // The first 15 characters are tried as the timestamp. Example: "Jun 15 22:33:21 app.core
         // text" sets dataStart to 16, so logger is "app.core" and message is "text".
-        if (message.Length > 15 && DateTime.TryParseExact(message.Substring(dataStart, 15), Properties.Settings.Default.SysLogTimestampFormat, _format
+        if (message.Length > 15 && DateTime.TryParseExact(message.Substring(dataStart, 15), Properties.Settings.Default.SysLogTimestampFormat, _culture
             , DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal, out timestamp))
         {
             // Also skips the single separator after the timestamp.
@@ -445,8 +445,7 @@ internal sealed class LogEntry
             // Columns 5 and 7 show only the first line. Example: "a\r\nb" shows "a". GetField
             // returns the full text.
             case 5: // distinct lines
-                int lastIndex;
-                if (-1 != (lastIndex = message.IndexOfAny(MessageDelimiters)))
+                if (-1 != message.IndexOfAny(MessageDelimiters))
                 {
                     s = message.Split(MessageDelimiters)[0];
                 }
@@ -455,7 +454,7 @@ internal sealed class LogEntry
             case 7:
                 if (!string.IsNullOrEmpty(stacktrace))
                 {
-                    if (-1 != (lastIndex = stacktrace.IndexOfAny(MessageDelimiters)))
+                    if (-1 != stacktrace.IndexOfAny(MessageDelimiters))
                     {
                         s = stacktrace.Split(MessageDelimiters)[0];
                     }

@@ -12,7 +12,7 @@ internal static class UiText
     internal const string cData = "log4j:data";
     internal const string cExceptionText = "log4j:throwable";
     internal const string cLocationInfo = "log4j:locationinfo";
-    internal const string cLineNumber = "log4j:ndc";
+    internal const string cNdc = "log4j:ndc";
 
     // {0} window title, {1} port
     internal const string cTitle = "{0} - port {1}";
@@ -22,7 +22,7 @@ internal static class UiText
     // Fields: date, time, host, level, logger, message.
     internal const string cSyslogMessageFile = "{0};{1};{2};{3};{4};{5}";
     internal const string cSyslogMessageClipboard = "{0}\t{1}\t{2}\t{3}\t{4}\t{5}";
-    internal const string DateTimeMSFormat = "yyyy-MM-dd";
+    internal const string cDateFormat = "yyyy-MM-dd";
     internal const string cTimeMSFormat = "HH:mm:ss.fff";
     internal const string cSyslogTimeFormat = "HH:mm:ss";
 

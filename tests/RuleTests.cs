@@ -23,11 +23,11 @@ public class RuleTests
         return LogEntry.ParseXmlEntries(null, new MemoryStream(Encoding.Default.GetBytes(xml)), new StringContentDict(), null);
     }
 
-    private static LogEntry Syslog(int priority, string message)
+    private static LogEntry Syslog(int severity, string message)
     {
         string format = Settings.Default.SysLogTimestampFormat;
         Settings.Default.SysLogTimestampFormat = "MMM d HH:mm:ss";
-        try { return LogEntry.ParseSyslogEntry(null, priority, 1, message, new StringContentDict(), null); }
+        try { return LogEntry.ParseSyslogEntry(null, severity, 1, message, new StringContentDict(), null); }
         finally { Settings.Default.SysLogTimestampFormat = format; }
     }
 
