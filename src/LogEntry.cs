@@ -426,14 +426,14 @@ internal sealed class LogEntry
     {
         // Levels are compared by their numeric enum values.
         if ((int)filter.GetMinLevel() > (int)level) { return true; }
-        if (logger == null || filter.GetLogFile() == null) { return false; }
-        // Disabled filter: prefix match, so "App.Net" also passes "App.Net.Tcp". Enabled filter:
-        // exact match only.
-        if (!filter.GetEnabled())
+        if (logger == null || filter.GetLogger() == null) { return false; }
+        // Prefix match, so "App.Net" also passes "App.Net.Tcp", unless the filter asks for an
+        // exact match.
+        if (!filter.GetExactMatch())
         {
-            if (!logger.StartsWith(filter.GetLogFile())) { return true; }
+            if (!logger.StartsWith(filter.GetLogger())) { return true; }
         }
-        else if (logger != filter.GetLogFile()) { return true; }
+        else if (logger != filter.GetLogger()) { return true; }
         return false;
     }
     #endregion

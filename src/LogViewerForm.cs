@@ -372,10 +372,10 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         }
 
         TraceFilterOptions filter = _loggingEvents.GetFilter();
-        filter.SetLogFile(sb.ToString());
+        filter.SetLogger(sb.ToString());
         // Unchecked toggle means exact logger match. Checked means the logger name plus everything
         // that starts with it (see LogEntry.IsFilteredOut).
-        filter.SetEnabled(!loggerTreeControl.toggleButton.Checked);
+        filter.SetExactMatch(!loggerTreeControl.toggleButton.Checked);
         logGrid.RefreshRows(0);
     }
     #endregion

@@ -183,8 +183,8 @@ public class RuleTests
     {
         TraceFilterOptions filter = new TraceFilterOptions();
         filter.SetMinLevel(min);
-        filter.SetLogFile(logger);
-        filter.SetEnabled(exact);
+        filter.SetLogger(logger);
+        filter.SetExactMatch(exact);
         Assert.Equal(filteredOut, new LogEntry { level = level, logger = entryLogger }.IsFilteredOut(filter));
     }
 

@@ -6,8 +6,8 @@ namespace bravelia.TraceListener
     internal sealed class TraceFilterOptions
     {
         private LogLevel _minLevel = Properties.Settings.Default.MinTraceLevelFilter;
-        private string _logFile;
-        private bool _enabled;
+        private string _logger;
+        private bool _exactMatch;
 
         internal LogLevel GetMinLevel() { return _minLevel; }
         internal void SetMinLevel(LogLevel value) { _minLevel = value; }
@@ -15,13 +15,13 @@ namespace bravelia.TraceListener
         /// <summary>
         /// The logger; null (set as null or empty) passes every logger.
         /// </summary>
-        internal string GetLogFile() { return _logFile; }
-        internal void SetLogFile(string value) { _logFile = string.IsNullOrEmpty(value) ? null : value; }
+        internal string GetLogger() { return _logger; }
+        internal void SetLogger(string value) { _logger = string.IsNullOrEmpty(value) ? null : value; }
 
         /// <summary>
         /// True: only the logger itself passes; false: every logger that starts with it.
         /// </summary>
-        internal bool GetEnabled() { return _enabled; }
-        internal void SetEnabled(bool value) { _enabled = value; }
+        internal bool GetExactMatch() { return _exactMatch; }
+        internal void SetExactMatch(bool value) { _exactMatch = value; }
     }
 }
