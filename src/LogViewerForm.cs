@@ -104,13 +104,13 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
     #region internal bool HasUnsavedChanges()
     internal bool HasUnsavedChanges()
     {
-        return _loggingEvents.IsBusy();
+        return _loggingEvents.HasChanges();
     }
     #endregion
     #region internal void SetLoggingPaused(bool autoSave)
     internal void SetLoggingPaused(bool autoSave)
     {
-        _loggingEvents.SetBusy(autoSave);
+        _loggingEvents.SetHasChanges(autoSave);
     }
     #endregion
     #region internal bool GetListening()
@@ -260,7 +260,7 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
             // The save prompt needs both the result of StopListening and the busy flag, and also
             // requires the Ask4SavingReceiverLogs setting.
             bool isNeedSaveToFile = _loggingEvents.StopListening();
-            if (_loggingEvents.IsBusy())
+            if (_loggingEvents.HasChanges())
             {
                 if (isNeedSaveToFile)
                 {

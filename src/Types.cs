@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Xml.Serialization;
 
-internal delegate void LogMessageHandler(string logLine);
+internal delegate void LogMessageHandler(string loggerName);
 
 public enum LogLevel
 {

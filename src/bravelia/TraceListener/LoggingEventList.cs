@@ -32,38 +32,38 @@ namespace bravelia.TraceListener
         #region Events
 
         /// <summary>
-        /// Handler that gets passed to the parser when log entries are received
+        /// Handler that the parser calls with each new logger name
         /// </summary>
-        private LogMessageHandler _messageHandler;
+        private LogMessageHandler _newLoggerHandler;
 
         internal void AddHandler(LogMessageHandler handler)
         {
             LogMessageHandler oldHandler;
-            LogMessageHandler origHandler;
+            LogMessageHandler newHandler;
             do
             {
-                oldHandler = this._messageHandler;
-                origHandler = (LogMessageHandler)System.Delegate.Combine(oldHandler, (System.Delegate)handler);
+                oldHandler = this._newLoggerHandler;
+                newHandler = (LogMessageHandler)System.Delegate.Combine(oldHandler, handler);
             }
             // Delegates are immutable, so this retries until no other thread has replaced
-            // _messageHandler between the read and the exchange. No concurrent add or remove is
+            // _newLoggerHandler between the read and the exchange. No concurrent add or remove is
             // lost.
-            while ((System.Object)System.Threading.Interlocked.CompareExchange<LogMessageHandler>(ref this._messageHandler, origHandler,
+            while ((System.Object)System.Threading.Interlocked.CompareExchange<LogMessageHandler>(ref this._newLoggerHandler, newHandler,
             oldHandler) != (System.Object)oldHandler);
         }
 
         internal void RemoveHandler(LogMessageHandler handler)
         {
             LogMessageHandler oldHandler;
-            LogMessageHandler origHandler;
+            LogMessageHandler newHandler;
             do
             {
-                oldHandler = this._messageHandler;
-                origHandler = (LogMessageHandler)System.Delegate.Remove(oldHandler, (System.Delegate)handler);
+                oldHandler = this._newLoggerHandler;
+                newHandler = (LogMessageHandler)System.Delegate.Remove(oldHandler, handler);
             }
             // This is the same compare-and-swap retry as AddHandler, so a concurrent add is never
             // overwritten.
-            while ((System.Object)System.Threading.Interlocked.CompareExchange<LogMessageHandler>(ref this._messageHandler, origHandler,
+            while ((System.Object)System.Threading.Interlocked.CompareExchange<LogMessageHandler>(ref this._newLoggerHandler, newHandler,
             oldHandler) != (System.Object)oldHandler);
         }
 
@@ -81,14 +81,14 @@ namespace bravelia.TraceListener
         /// <summary>
         /// Is set on new log entries received.
         /// </summary>
-        internal bool IsBusy() { return _hasChanges; }
-        internal void SetBusy(bool value) { _hasChanges = value; }
+        internal bool HasChanges() { return _hasChanges; }
+        internal void SetHasChanges(bool value) { _hasChanges = value; }
 
         /// <summary>
         /// Is set while receiving is paused.
         /// </summary>
-        internal bool IsPaused() { return _isStopped; }
-        internal void SetPaused(bool value) { _isStopped = value; }
+        internal bool IsPaused() { return _isPaused; }
+        internal void SetPaused(bool value) { _isPaused = value; }
 
         /// <summary>
         /// Returns the receiver type, if no receiver has been set the Receiver Type will be assumed form existing List entries.
@@ -111,17 +111,17 @@ namespace bravelia.TraceListener
 
         internal int GetFirstNewIndex()
         {
-            return _firstFilteredResult;
+            return _firstNewIndex;
         }
 
         internal void SetFirstNewIndex(int value)
         {
-            _firstFilteredResult = value;
+            _firstNewIndex = value;
         }
 
         internal void ResetFirstNewIndex()
         {
-            _firstFilteredResult = -1;
+            _firstNewIndex = -1;
         }
 
         internal LogEntry GetEvent(int index)
@@ -320,15 +320,15 @@ namespace bravelia.TraceListener
 
         #endregion
 
-        StringContentDict _log4jLogger = new StringContentDict();
-        TraceFilterOptions _rulesList = new TraceFilterOptions();
-        private int _syslogHdrOffset = 0;
+        StringContentDict _loggerNames = new StringContentDict();
+        TraceFilterOptions _filter = new TraceFilterOptions();
+        private int _leftoverLength = 0;
         private bool _exiting;
         private bool _hasChanges;
         private bool _syslogclosing;
-        private bool _isStopped;
+        private bool _isPaused;
         private string _currentFile;
-        private int _firstFilteredResult = -1;
+        private int _firstNewIndex = -1;
         private ListenerSettings _receiver;
         UdpClient _udpClient = null;
         private TcpListener _tcpListener = null;
@@ -345,7 +345,7 @@ namespace bravelia.TraceListener
             try
             {
                 var received = c.EndReceive(ar, ref currentEndPoint);
-                ProcessUDPMessage(currentEndPoint, received);
+                ProcessXmlMessage(currentEndPoint, received);
             }
             catch (ObjectDisposedException)
             {
@@ -385,9 +385,9 @@ namespace bravelia.TraceListener
         }
 
         /// <summary>
-        /// handles processing of UDP messages
+        /// handles the XML events of a UDP datagram or of a TCP read
         /// </summary>
-        private void ProcessUDPMessage(IPEndPoint hostUDPEndpoint, byte[] bytes)
+        private void ProcessXmlMessage(IPEndPoint remoteEndPoint, byte[] bytes)
         {
             // While paused, incoming datagrams are dropped, not queued.
             if (IsPaused())
@@ -400,14 +400,14 @@ namespace bravelia.TraceListener
                 // list at the same time.
                 lock (this)
                 {
-                    IList<LogEntry> list = LogEntry.ParseXmlEntries(hostUDPEndpoint, ms, _log4jLogger, _messageHandler);
+                    IList<LogEntry> list = LogEntry.ParseXmlEntries(remoteEndPoint, ms, _loggerNames, _newLoggerHandler);
                     if (list.Count == 0) return;
 
                     // -1 means no new entries since the last reset. Otherwise this is the index of
                     // the first entry added since then, and it is captured before the add.
-                    if (_firstFilteredResult == -1)
+                    if (_firstNewIndex == -1)
                     {
-                        _firstFilteredResult = Count;
+                        _firstNewIndex = Count;
                     }
 
                     AddRange(list);
@@ -420,7 +420,7 @@ namespace bravelia.TraceListener
                     {
                         RemoveRange(0, lessEntries);
                         // Every entry has moved, so the view rebuilds from the first one.
-                        _firstFilteredResult = 0;
+                        _firstNewIndex = 0;
                     }
                 }
             }
@@ -444,12 +444,12 @@ namespace bravelia.TraceListener
             var pri = uint.Parse(match.Groups[1].Value);
             var severity = (int)pri & 7;
             var facility = (int)pri >> 3;
-            var le = LogEntry.ParseSyslogEntry(hostUDPEndpoint, severity, facility, dataStr.Substring(match.Groups[2].Index), _log4jLogger, _messageHandler);
+            var le = LogEntry.ParseSyslogEntry(hostUDPEndpoint, severity, facility, dataStr.Substring(match.Groups[2].Index), _loggerNames, _newLoggerHandler);
             lock (this)
             {
-                if (_firstFilteredResult == -1)
+                if (_firstNewIndex == -1)
                 {
-                    _firstFilteredResult = Count;
+                    _firstNewIndex = Count;
                 }
 
                 Add(le);
@@ -458,7 +458,7 @@ namespace bravelia.TraceListener
                 if (Count > Settings.Default.MaxEventsPerView + lessEntries)
                 {
                     RemoveRange(0, lessEntries);
-                    _firstFilteredResult = 0;
+                    _firstNewIndex = 0;
                 }
             }
         }
@@ -505,14 +505,14 @@ namespace bravelia.TraceListener
             NetworkStream strm = state.Client.GetStream();
             try
             {
-                // _syslogHdrOffset holds the count of leftover bytes kept at the start of the
+                // _leftoverLength holds the count of leftover bytes kept at the start of the
                 // buffer from the previous read, so nrRead is the total valid length. If EndRead
                 // returns 0, nrRead equals the offset, which means the peer closed the connection.
-                int nrRead = strm.EndRead(ar) + _syslogHdrOffset;
-                if (nrRead == _syslogHdrOffset)
+                int nrRead = strm.EndRead(ar) + _leftoverLength;
+                if (nrRead == _leftoverLength)
                 {
                     // connection has been closed; an unfinished event is dropped with it
-                    _syslogHdrOffset = 0;
+                    _leftoverLength = 0;
                     strm.Close();
                     ClientReset(state);
 
@@ -537,20 +537,20 @@ namespace bravelia.TraceListener
                         int remainderLength = nrRead - workbuffer.Length;
                         Array.Copy(state.Buffer, workbuffer.Length, state.Buffer, 0, remainderLength);
                         // A one-byte remainder is dropped and reading restarts at offset 0.
-                        _syslogHdrOffset = 1 == remainderLength ? 0 : remainderLength;
+                        _leftoverLength = 1 == remainderLength ? 0 : remainderLength;
                     }
                     else
                     {
                         workbuffer = Encoding.Default.GetBytes(xmlMessage);
-                        _syslogHdrOffset = 0;
+                        _leftoverLength = 0;
                     }
-                    ProcessUDPMessage((IPEndPoint)state.Client.Client.RemoteEndPoint, workbuffer);
+                    ProcessXmlMessage((IPEndPoint)state.Client.Client.RemoteEndPoint, workbuffer);
                 }
                 else
                 {
                     // There is no complete event yet, so everything read is kept and the next read
                     // appends after it. A full buffer is doubled for an event larger than it.
-                    _syslogHdrOffset = nrRead;
+                    _leftoverLength = nrRead;
                     if (nrRead == state.Buffer.Length) Array.Resize(ref state.Buffer, nrRead * 2);
                 }
                 ReadNext(strm, state);
@@ -559,7 +559,7 @@ namespace bravelia.TraceListener
             {
                 // The offset is shared by the list, so it is reset before the listener is rebuilt
                 // to keep the next connection from starting with old leftover bytes.
-                _syslogHdrOffset = 0;
+                _leftoverLength = 0;
                 // remote party closed the connection
                 strm.Close();
                 ClientReset(state);
@@ -579,18 +579,18 @@ namespace bravelia.TraceListener
         {
             // Zeroing the unused part keeps stale bytes from an earlier read out of the next
             // decode of the whole buffer.
-            Array.Clear(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset);
-            strm.BeginRead(state.Buffer, _syslogHdrOffset, state.Buffer.Length - _syslogHdrOffset, new AsyncCallback(OnRead), state);
+            Array.Clear(state.Buffer, _leftoverLength, state.Buffer.Length - _leftoverLength);
+            strm.BeginRead(state.Buffer, _leftoverLength, state.Buffer.Length - _leftoverLength, new AsyncCallback(OnRead), state);
         }
 
         internal StringContentDict GetContentDict()
         {
-            return _log4jLogger;
+            return _loggerNames;
         }
 
         internal TraceFilterOptions GetFilter()
         {
-            return _rulesList;
+            return _filter;
         }
 
         #region IDisposable Members
@@ -727,14 +727,14 @@ namespace bravelia.TraceListener
                 // writing.
                 using (FileStream fileStream = new FileStream(item.Value, FileMode.Open, FileAccess.Read, System.IO.FileShare.ReadWrite, 1024 * 1024))
                 {
-                    AddRange(LogEntry.ParseXmlEntries(null, fileStream, _log4jLogger, null));
+                    AddRange(LogEntry.ParseXmlEntries(null, fileStream, _loggerNames, null));
                 }
             }
 
             _logger.Info(@"Import file: " + fullFilename);
             using (FileStream fileStream = new FileStream(fullFilename, FileMode.Open, FileAccess.Read, System.IO.FileShare.ReadWrite, 1024 * 1024))
             {
-                AddRange(LogEntry.ParseXmlEntries(null, fileStream, _log4jLogger, null));
+                AddRange(LogEntry.ParseXmlEntries(null, fileStream, _loggerNames, null));
             }
             _currentFile = fullFilename;
             return Count;
@@ -749,7 +749,7 @@ namespace bravelia.TraceListener
             // yet.
             for (int i = entries.Count - 1; i >= 0; i--)
             {
-                if (entries[i].IsFilteredOut(_rulesList))
+                if (entries[i].IsFilteredOut(_filter))
                 {
                     entries.RemoveAt(i);
                 }
