@@ -113,13 +113,13 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         }
     }
 
-    internal int FindNext(bool countMatches)
+    internal int FindNext(bool continueSearch)
     {
         this.LogGrid.ClearSelection();
         this.LogGrid.Invalidate();
-        // With countMatches set and a current hit, only step through the hits already found,
+        // With continueSearch set and a current hit, only step through the hits already found,
         // wrapping at either end; anything else rebuilds the hit list from scratch.
-        if (countMatches && this._findIndex != -1)
+        if (continueSearch && this._findIndex != -1)
         {
             if (!bravelia.TraceListener.Properties.Settings.Default.FindSearchUp)
             {
@@ -599,7 +599,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         }
     }
 
-    internal string GetSelectedText()
+    internal string GetSelectedLogger()
     {
         int firstRow = this.LogGrid.Rows.GetFirstRow(System.Windows.Forms.DataGridViewElementStates.Selected);
         if (-1 == firstRow)

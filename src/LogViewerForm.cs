@@ -33,11 +33,11 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         // and this list must stay aligned. ClearLog empties both together.
         logGrid.LoadEntries(_loggingEvents, _logEventList);
 
-        ((DataGridView)logGrid.LogGrid).SelectionChanged += new EventHandler(loggerGrid_CurrentCellChanged);
-        ((TreeView)loggerTreeControl.treeView).AfterSelect += new TreeViewEventHandler(logEventTreeView_AfterSelect);
+        logGrid.LogGrid.SelectionChanged += new EventHandler(logGrid_SelectionChanged);
+        loggerTreeControl.treeView.AfterSelect += new TreeViewEventHandler(logEventTreeView_AfterSelect);
 
-        loggerTreeControl.AddChangedHandler(loggerTreeView_treeClick);
-        logGrid.AddRowActivatedHandler(logEventGrid_simSelectionChanged);
+        loggerTreeControl.AddChangedHandler(toggleButton_CheckedChanged);
+        logGrid.AddRowActivatedHandler(logGrid_RowActivated);
 
         if (!DesignMode)
         {
@@ -48,10 +48,10 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         }
     }
     #endregion
-    internal LogViewerForm(ListenerSettings udpClient)
-        : this(new LoggingEventList(udpClient))
+    internal LogViewerForm(ListenerSettings settings)
+        : this(new LoggingEventList(settings))
     {
-        switch (udpClient.GetReceiverType())
+        switch (settings.Type)
         {
             case ReceiverType.UDP:
                 _windowTitle = StringDecoder.DecodeString(-449273522);
@@ -64,12 +64,12 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
                 break;
             // Any other receiver type throws. The delegated constructor has already built the list
             // and wired the grid by then.
-            default: throw new NotSupportedException(udpClient.GetReceiverType().ToString());
+            default: throw new NotSupportedException(settings.Type.ToString());
         }
-        Text = string.Format(UiText.cTitle, _windowTitle, udpClient.GetPort());
+        Text = string.Format(UiText.cTitle, _windowTitle, settings.Port);
     }
-    #region internal int GetSelectedRowIndex()
-    internal int GetSelectedRowIndex()
+    #region internal int GetMatchCount()
+    internal int GetMatchCount()
     {
         return logGrid.GetMatchCount();
     }
@@ -89,9 +89,9 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         if (_filePath == null) { return false; }
         // A receiving window keeps its receiver title and port and appends the path. Any other
         // window shows only the path.
-        if (isUdpForm())
+        if (IsListening())
         {
-            Text = string.Format(UiText.cTitle, _windowTitle, _loggingEvents.GetConfig().GetPort());
+            Text = string.Format(UiText.cTitle, _windowTitle, _loggingEvents.GetConfig().Port);
             Text = Text + StringDecoder.DecodeString(-449273555) + _filePath;
         }
         else
@@ -107,20 +107,20 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         return _loggingEvents.HasChanges();
     }
     #endregion
-    #region internal void SetLoggingPaused(bool autoSave)
-    internal void SetLoggingPaused(bool autoSave)
+    #region internal void SetUnsavedChanges(bool value)
+    internal void SetUnsavedChanges(bool value)
     {
-        _loggingEvents.SetHasChanges(autoSave);
+        _loggingEvents.SetHasChanges(value);
     }
     #endregion
-    #region internal bool GetListening()
-    internal bool GetListening()
+    #region internal bool IsPaused()
+    internal bool IsPaused()
     {
         return _loggingEvents.IsPaused();
     }
     #endregion
-    #region internal void SetListening(bool value)
-    internal void SetListening(bool value)
+    #region internal void SetPaused(bool value)
+    internal void SetPaused(bool value)
     {
         _loggingEvents.SetPaused(value);
     }
@@ -130,13 +130,13 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
     {
         // The current paused state is remembered so the clear can force a pause and then put the
         // state back.
-        bool autoScroll = _loggingEvents.IsPaused();
+        bool wasPaused = _loggingEvents.IsPaused();
         // Locks the same object OnFormClosing locks around Dispose.
         lock (_loggingEvents)
         {
             _loggingEvents.SetPaused(true);
-            ((DataGridView)logGrid.LogGrid).Rows.Clear();
-            ((DataGridView)logGrid.LogGrid).RowCount = 0;
+            logGrid.LogGrid.Rows.Clear();
+            logGrid.LogGrid.RowCount = 0;
             loggerDetailsControl.ShowEvent(null);
             _loggingEvents.SetFirstNewIndex(-1);
             _loggingEvents.Clear();
@@ -144,7 +144,7 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
             // never point past the list.
             _logEventList.Clear();
         }
-        _loggingEvents.SetPaused(autoScroll);
+        _loggingEvents.SetPaused(wasPaused);
     }
     #endregion
     #region internal bool IsTreeVisible()
@@ -156,19 +156,19 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
     #region internal void SetTreeVisible(bool visible)
     internal void SetTreeVisible(bool visible)
     {
-        splitContainerVertical.Panel1Collapsed = visible ? false : true;
+        splitContainerVertical.Panel1Collapsed = !visible;
     }
     #endregion
     #region internal bool IsDetailsVisible()
     internal bool IsDetailsVisible()
     {
-        return splitContainerHorizontal.Panel2Collapsed ? false : true;
+        return !splitContainerHorizontal.Panel2Collapsed;
     }
     #endregion
     #region internal void SetDetailsVisible(bool visible)
     internal void SetDetailsVisible(bool visible)
     {
-        splitContainerHorizontal.Panel2Collapsed = visible ? false : true;
+        splitContainerHorizontal.Panel2Collapsed = !visible;
     }
     #endregion
     #region protected override void OnLoad(EventArgs e)
@@ -246,13 +246,13 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
             // further down.
             Properties.Settings.Default.ChildVerticalSplitterDistance = splitContainerVertical.SplitterDistance;
             Properties.Settings.Default.ChildHorizontalSplitterDistance = splitContainerHorizontal.SplitterDistance;
-            ((DataGridView)logGrid.LogGrid).SelectionChanged -= new EventHandler(loggerGrid_CurrentCellChanged);
+            logGrid.LogGrid.SelectionChanged -= new EventHandler(logGrid_SelectionChanged);
             // Handlers are detached before rows are cleared and controls disposed. Removing with a
             // new delegate works because delegates compare by target and method.
-            logGrid.RemoveRowActivatedHandler(logEventGrid_simSelectionChanged);                
+            logGrid.RemoveRowActivatedHandler(logGrid_RowActivated);                
 
-            ((TreeView)loggerTreeControl.treeView).AfterSelect -= new TreeViewEventHandler(logEventTreeView_AfterSelect);
-            loggerTreeControl.RemoveChangedHandler(loggerTreeView_treeClick);
+            loggerTreeControl.treeView.AfterSelect -= new TreeViewEventHandler(logEventTreeView_AfterSelect);
+            loggerTreeControl.RemoveChangedHandler(toggleButton_CheckedChanged);
 
             splitContainerVertical.SplitterMoved -= new SplitterEventHandler(splitContainer1_SplitterMoved);
             splitContainerHorizontal.SplitterMoved -= new SplitterEventHandler(splitContainer2_SplitterMoved);
@@ -279,8 +279,8 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
 
             logGrid.SaveColumnConfig();
 
-            ((DataGridView)logGrid.LogGrid).Rows.Clear();
-            ((DataGridView)logGrid.LogGrid).RowCount = 0;
+            logGrid.LogGrid.Rows.Clear();
+            logGrid.LogGrid.RowCount = 0;
 
             lock (_loggingEvents)
             {
@@ -303,8 +303,8 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         catch { }
     }
     #endregion
-    #region internal bool isUdpForm()
-    internal bool isUdpForm()
+    #region internal bool IsListening()
+    internal bool IsListening()
     {
         return _loggingEvents.IsListening();
     }
@@ -325,12 +325,12 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
     internal string GetSelectedDuration()
     {
         // A duration needs exactly two selected rows. None, one, or three or more give null.
-        int index = ((DataGridView)logGrid.LogGrid).Rows.GetFirstRow(DataGridViewElementStates.Selected);
+        int index = logGrid.LogGrid.Rows.GetFirstRow(DataGridViewElementStates.Selected);
         if (-1 == index) { return null; }
-        int nextIndex = ((DataGridView)logGrid.LogGrid).Rows.GetNextRow(index, DataGridViewElementStates.Selected);
+        int nextIndex = logGrid.LogGrid.Rows.GetNextRow(index, DataGridViewElementStates.Selected);
         if (-1 == nextIndex) { return null; }
-        int notUsed = ((DataGridView)logGrid.LogGrid).Rows.GetNextRow(nextIndex, DataGridViewElementStates.Selected);
-        if (-1 != notUsed) { return null; }
+        int thirdIndex = logGrid.LogGrid.Rows.GetNextRow(nextIndex, DataGridViewElementStates.Selected);
+        if (-1 != thirdIndex) { return null; }
         LogEntry le1 = _logEventList[index];
         LogEntry le2 = _logEventList[nextIndex];
         // The absolute difference, so the selection order does not matter.
@@ -339,17 +339,17 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         return string.Format("{0}:{1}:{2}.{3:000}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
     }
     #endregion
-    #region private void loggerGrid_CurrentCellChanged(object sender, EventArgs e)
-    void loggerGrid_CurrentCellChanged(object sender, EventArgs e)
+    #region private void logGrid_SelectionChanged(object sender, EventArgs e)
+    void logGrid_SelectionChanged(object sender, EventArgs e)
     {
-        int index = ((DataGridView)logGrid.LogGrid).Rows.GetFirstRow(DataGridViewElementStates.Selected);
+        int index = logGrid.LogGrid.Rows.GetFirstRow(DataGridViewElementStates.Selected);
         if (-1 == index) { return; }
         LogEntry le = _logEventList[index];
         loggerDetailsControl.ShowEvent(le);
     }
     #endregion
-    #region private void logEventGrid_simSelectionChanged(object sender, EventArgs e)
-    void logEventGrid_simSelectionChanged(object sender, EventArgs e)
+    #region private void logGrid_RowActivated(object sender, EventArgs e)
+    void logGrid_RowActivated(object sender, EventArgs e)
     {
         // sender carries the activated grid row index as a boxed int.
         LogEntry le = _logEventList[(int)sender];
@@ -359,9 +359,9 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
     #region private void logEventTreeView_AfterSelect(object sender, TreeViewEventArgs e)
     void logEventTreeView_AfterSelect(object sender, TreeViewEventArgs e)
     {
-        // Reads SelectedNode rather than e.Node, so loggerTreeView_treeClick can reuse this
+        // Reads SelectedNode rather than e.Node, so toggleButton_CheckedChanged can reuse this
         // handler with freshly built args.
-        TreeNode node = ((TreeView)loggerTreeControl.treeView).SelectedNode;
+        TreeNode node = loggerTreeControl.treeView.SelectedNode;
         if (node == null) { return; }
         StringBuilder sb = new StringBuilder(node.FullPath);
         // Paths shorter than 5 characters are treated as the root and give an empty logger filter.
@@ -379,34 +379,34 @@ internal sealed class LogViewerForm : AppBase.MDIChildForm
         logGrid.RefreshRows(0);
     }
     #endregion
-    #region private void loggerTreeView_treeClick(object sender, EventArgs e)
-    void loggerTreeView_treeClick(object sender, EventArgs e)
+    #region private void toggleButton_CheckedChanged(object sender, EventArgs e)
+    void toggleButton_CheckedChanged(object sender, EventArgs e)
     {
-        logEventTreeView_AfterSelect(sender, new TreeViewEventArgs(((TreeView)loggerTreeControl.treeView).SelectedNode));
+        logEventTreeView_AfterSelect(sender, new TreeViewEventArgs(loggerTreeControl.treeView.SelectedNode));
     }
     #endregion
-    #region internal void ApplyFilter(string logNodeName)
-    internal void ApplyFilter(string logNodeName)
+    #region internal void ExportLog(string fileName)
+    internal void ExportLog(string fileName)
     {
-        _loggingEvents.ExportLog(logNodeName);
+        _loggingEvents.ExportLog(fileName);
     }
     #endregion
-    #region internal int ApplyGridOption(bool filter)
-    internal int ApplyGridOption(bool filter)
+    #region internal int FindNext(bool continueSearch)
+    internal int FindNext(bool continueSearch)
     {
-        return logGrid.FindNext(filter);
+        return logGrid.FindNext(continueSearch);
     }
     #endregion
-    #region internal string GetSelectedText()
-    internal string GetSelectedText()
+    #region internal string GetSelectedLogger()
+    internal string GetSelectedLogger()
     {
-        return logGrid.GetSelectedText();
+        return logGrid.GetSelectedLogger();
     }
     #endregion
     #region internal TreeNode GetSelectedTreeNode()
     internal TreeNode GetSelectedTreeNode()
     {
-        return ((TreeView)loggerTreeControl.treeView).SelectedNode;
+        return loggerTreeControl.treeView.SelectedNode;
     }
     #endregion
     #region internal void SelectTreeNode(string completeNodeName)

@@ -154,8 +154,8 @@ internal sealed class MainForm : Form
         saveItem.Enabled = form != null && form.HasUnsavedChanges();
         saveAsItem.Enabled = exportItem.Enabled = closeItem.Enabled = form != null;
         findItem.Enabled = findNextItem.Enabled = clearItem.Enabled = selectLoggerItem.Enabled = form != null;
-        pauseItem.Enabled = form != null && form.isUdpForm();
-        pauseItem.Checked = pauseItem.Enabled && form.GetListening();
+        pauseItem.Enabled = form != null && form.IsListening();
+        pauseItem.Checked = pauseItem.Enabled && form.IsPaused();
         treeItem.Checked = form != null ? form.IsTreeVisible() : Properties.Settings.Default.LoggerTreeVisible;
         detailsItem.Checked = form != null ? form.IsDetailsVisible() : Properties.Settings.Default.DetailsViewVisible;
         foreach (ToolStripMenuItem item in levelItem.DropDownItems)
@@ -168,9 +168,9 @@ internal sealed class MainForm : Form
             return;
         }
         statusEntries.Text = string.Format("{0} of {1} entries", form.GetEntryCount(), form.GetLoggingEvents().Count);
-        statusLogger.Text = form.GetSelectedText();
+        statusLogger.Text = form.GetSelectedLogger();
         statusDuration.Text = form.GetSelectedDuration();
-        int matches = form.GetSelectedRowIndex();
+        int matches = form.GetMatchCount();
         statusMatches.Text = matches >= 0 ? string.Format("{0} matches", matches) : string.Empty;
     }
 
@@ -252,7 +252,7 @@ internal sealed class MainForm : Form
             dialog.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
             if (dialog.ShowDialog(this) == DialogResult.OK)
             {
-                form.ApplyFilter(dialog.FileName);
+                form.ExportLog(dialog.FileName);
             }
         }
     }
@@ -293,7 +293,7 @@ internal sealed class MainForm : Form
             settings.FindUseIndex = 0;
             settings.FindSearchUp = searchUp.Checked;
         }
-        ActiveLogForm.ApplyGridOption(false);
+        ActiveLogForm.FindNext(false);
         UpdateStatus();
     }
 
@@ -301,7 +301,7 @@ internal sealed class MainForm : Form
     {
         LogViewerForm form = ActiveLogForm;
         if (form == null || Properties.Settings.Default.FindWhatList.Count == 0) { return; }
-        form.ApplyGridOption(true);
+        form.FindNext(true);
         UpdateStatus();
     }
 
@@ -310,7 +310,7 @@ internal sealed class MainForm : Form
         LogViewerForm form = ActiveLogForm;
         if (form == null) { return; }
         form.ClearLog();
-        form.SetLoggingPaused(false);
+        form.SetUnsavedChanges(false);
     }
 
     private void treeMenu_Click(object sender, EventArgs e)
@@ -330,7 +330,7 @@ internal sealed class MainForm : Form
     private void pauseMenu_Click(object sender, EventArgs e)
     {
         LogViewerForm form = ActiveLogForm;
-        if (form != null && form.isUdpForm()) { form.SetListening(!form.GetListening()); }
+        if (form != null && form.IsListening()) { form.SetPaused(!form.IsPaused()); }
         UpdateStatus();
     }
 

@@ -199,7 +199,7 @@ public class JobTests
         {
             LogViewerForm form = OpenSample(main);
             string path = TempFile("export.txt");
-            form.ApplyFilter(path);
+            form.ExportLog(path);
             string[] lines = File.ReadAllLines(path);
             Assert.Equal(bravelia.TraceListener.Properties.Resources.logImportMessage, lines[0]);
             Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
@@ -287,8 +287,8 @@ public class JobTests
             LogViewerForm form = OpenSample(main);
             Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "alpha" };
             Settings.Default.FindUse = Settings.Default.FindMatchCase = Settings.Default.FindMatchWholeWord = Settings.Default.FindSearchUp = false;
-            Assert.Equal(2, form.ApplyGridOption(false));
-            Assert.Equal(2, form.GetSelectedRowIndex());
+            Assert.Equal(2, form.FindNext(false));
+            Assert.Equal(2, form.GetMatchCount());
             Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
             MenuItem(main, 1, 1).PerformClick();
             Assert.Equal(2, form.logGrid.LogGrid.SelectedRows[0].Index);
@@ -306,12 +306,12 @@ public class JobTests
             Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "al+pha" };
             try
             {
-                Assert.Equal(1, form.ApplyGridOption(false));
+                Assert.Equal(1, form.FindNext(false));
                 Assert.Equal(0, form.logGrid.LogGrid.SelectedRows[0].Index);
                 // A pattern that is no regular expression is reported and finds nothing.
                 Settings.Default.FindWhatList = new System.Collections.Specialized.StringCollection { "(" };
                 Ui.OnDialog<Form>(message => message.Close());
-                Assert.Equal(0, form.ApplyGridOption(false));
+                Assert.Equal(0, form.FindNext(false));
                 Ui.CheckDialogs();
             }
             finally { Settings.Default.FindUse = false; }
@@ -347,7 +347,7 @@ public class JobTests
             int port;
             LogViewerForm form = OpenReceiverWithEvents(main, ReceiverType.UDP, out port, Ui.Event("App", "info", "before"));
             MenuItem(main, 2, 2).PerformClick();
-            Assert.True(form.GetListening());
+            Assert.True(form.IsPaused());
             Ui.SendUdp(port, Ui.Event("App", "info", "dropped"));
             Ui.Pump(600);
             MenuItem(main, 2, 2).PerformClick();

@@ -13,8 +13,5 @@ namespace bravelia.TraceListener
             Type = type;
             Port = port;
         }
-
-        internal ReceiverType GetReceiverType() { return Type; }
-        internal int GetPort() { return Port; }
     }
 }
