@@ -4,7 +4,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
     {
         this.InitializeComponent();
         this.copyEntriesToClipboardToolStripMenuItem.Image = AppBase.Properties.Resources.Copy;
-        this.LogGrid.KeyUp += new System.Windows.Forms.KeyEventHandler(this.LoggerTabPage_KeyUp);
+        this.LogGrid.KeyUp += new System.Windows.Forms.KeyEventHandler(this.LogGrid_KeyUp);
         // The grid gets the wheel; Ctrl+wheel changes the font in OnMouseWheel.
         this.LogGrid.MouseWheel += delegate (object sender, System.Windows.Forms.MouseEventArgs e) { this.OnMouseWheel(e); };
         for (int i = 0; i < this.LogGrid.Columns.Count; i++)
@@ -26,27 +26,27 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
     {
         // Delegates are immutable, so the combined handler is published with a compare-and-swap;
         // the loop retries if another thread changed the field between the read and the write.
-        System.EventHandler handler2 = this._rowActivated;
-        System.EventHandler handler3;
+        System.EventHandler current = this._rowActivated;
+        System.EventHandler original;
         do
         {
-            handler3 = handler2;
-            System.EventHandler value = (System.EventHandler)System.Delegate.Combine(handler3, handler);
-            handler2     = System.Threading.Interlocked.CompareExchange(ref this._rowActivated, value, handler3);
-        } while (handler2 != handler3);
+            original = current;
+            System.EventHandler value = (System.EventHandler)System.Delegate.Combine(original, handler);
+            current = System.Threading.Interlocked.CompareExchange(ref this._rowActivated, value, original);
+        } while (current != original);
     }
 
     internal void RemoveRowActivatedHandler(System.EventHandler handler)
     {
         // The same compare-and-swap retry as on add, so concurrent removes and adds are not lost.
-        System.EventHandler handler2 = this._rowActivated;
-        System.EventHandler handler3;
+        System.EventHandler current = this._rowActivated;
+        System.EventHandler original;
         do
         {
-            handler3 = handler2;
-            System.EventHandler value = (System.EventHandler)System.Delegate.Remove(handler3, handler);
-            handler2     = System.Threading.Interlocked.CompareExchange(ref this._rowActivated, value, handler3);
-        } while (handler2 != handler3);
+            original = current;
+            System.EventHandler value = (System.EventHandler)System.Delegate.Remove(original, handler);
+            current = System.Threading.Interlocked.CompareExchange(ref this._rowActivated, value, original);
+        } while (current != original);
     }
 
     internal int GetMatchCount()
@@ -102,7 +102,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         }
         // Search state is reset because the hit indices refer to the previous list.
         this.LogGrid.ClearSelection();
-        this._findCurrPage.Clear();
+        this._hitRows.Clear();
         this._matchCount = -1;
         this._findIndex = -1;
         this.RefreshRows(0);
@@ -124,7 +124,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             if (!bravelia.TraceListener.Properties.Settings.Default.FindSearchUp)
             {
                     this._findIndex++;
-                    if (this._findIndex >= this._findCurrPage.Count)
+                    if (this._findIndex >= this._hitRows.Count)
                     {
                         this._findIndex = 0;
                     }
@@ -134,13 +134,13 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                     this._findIndex--;
                     if (this._findIndex < 0)
                     {
-                        this._findIndex = this._findCurrPage.Count - 1;
+                        this._findIndex = this._hitRows.Count - 1;
                     }
             }
-            this.LogGrid.selectSingleRow(this._findCurrPage[this._findIndex]);
+            this.LogGrid.selectSingleRow(this._hitRows[this._findIndex]);
             return this._matchCount;
         }
-        this._findCurrPage.Clear();
+        this._hitRows.Clear();
         this._findIndex = -1;
         this._matchCount = 0;
         lock (this._loggingEvents)
@@ -166,12 +166,12 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                         System.Text.RegularExpressions.MatchCollection matchCollection;
                         if ((matchCollection = _findRegex.Matches(entry.message)).Count > 0)
                         {
-                            // _matchCount counts every match, while _findCurrPage holds one index
+                            // _matchCount counts every match, while _hitRows holds one index
                             // per entry. Two entries with 3 hits each give a count of 6 but only 2
                             // stops.
                             this._matchCount += matchCollection.Count;
                             entry.SetMatches(matchCollection);
-                            this._findCurrPage.Add(i);
+                            this._hitRows.Add(i);
                         }
                         else
                         {
@@ -179,7 +179,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                         }
                     }
                     break;
-                // This mode builds the regex but scans no entries, so _findCurrPage stays empty
+                // This mode builds the regex but scans no entries, so _hitRows stays empty
                 // and the call returns 0.
                 case 1:
                     _findRegex = new System.Text.RegularExpressions.Regex(bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0]);
@@ -203,7 +203,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                     {
                         this._matchCount += matchCollection.Count;
                         entry.SetMatches(matchCollection);
-                        this._findCurrPage.Add(j);
+                        this._hitRows.Add(j);
                     }
                     else
                     {
@@ -211,9 +211,9 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                     }
                 }
             }
-            if (this._findCurrPage.Count > 0)
+            if (this._hitRows.Count > 0)
             {
-                this._findIndex = (bravelia.TraceListener.Properties.Settings.Default.FindSearchUp ? 0 : (this._findCurrPage.Count - 1));
+                this._findIndex = (bravelia.TraceListener.Properties.Settings.Default.FindSearchUp ? 0 : (this._hitRows.Count - 1));
                 LogViewer._highlightMatches = true;
                 // The rebuild leaves _findIndex one step before the first hit, so this recursive
                 // call lands on it. Searching down with 3 hits, the index is set to 2, steps to 3
@@ -247,10 +247,10 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             // True when more than one row is selected; copying contents and opening the file need
             // exactly one.
-            bool flag  = -1 != this.LogGrid.Rows.GetNextRow(firstRow, System.Windows.Forms.DataGridViewElementStates.Selected);
+            bool multipleSelected = -1 != this.LogGrid.Rows.GetNextRow(firstRow, System.Windows.Forms.DataGridViewElementStates.Selected);
             LogEntry entry = this._logEntries[firstRow];
-            this.copyContentsToolStripMenuItem.Enabled = (!flag && !string.IsNullOrEmpty(entry.logger));
-            this.openLogFileInNPPToolStripMenuItem.Enabled = (!flag && entry.location != null && !string.IsNullOrEmpty(entry.location.filePath) && System.IO.File.Exists(entry.location.filePath));
+            this.copyContentsToolStripMenuItem.Enabled = (!multipleSelected && !string.IsNullOrEmpty(entry.logger));
+            this.openLogFileInNPPToolStripMenuItem.Enabled = (!multipleSelected && entry.location != null && !string.IsNullOrEmpty(entry.location.filePath) && System.IO.File.Exists(entry.location.filePath));
             this.copyEntriesToClipboardToolStripMenuItem.Text = AppBase.Properties.Resources.strCopy;
             this.copyEntriesToClipboardToolStripMenuItem.ShortcutKeyDisplayString = "Ctrl+C";
             this.copyEntriesToClipboardToolStripMenuItem.Enabled = true;
@@ -299,12 +299,12 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
               default:
                 throw new System.NotSupportedException(string.Format("Not implemented for type {0}", this._loggingEvents.GetReceiverType()));
         }
-        int num   = -1;
+        int row = -1;
         for (int i = 0; i < selectedRowCount; i++)
         {
             // Selected rows are walked in grid order through GetFirstRow and GetNextRow.
-            num = ((i == 0) ? this.LogGrid.Rows.GetFirstRow(System.Windows.Forms.DataGridViewElementStates.Selected) : this.LogGrid.Rows.GetNextRow(num, System.Windows.Forms.DataGridViewElementStates.Selected));
-            LogEntry entrySafe = this._logEntries[num];
+            row = ((i == 0) ? this.LogGrid.Rows.GetFirstRow(System.Windows.Forms.DataGridViewElementStates.Selected) : this.LogGrid.Rows.GetNextRow(row, System.Windows.Forms.DataGridViewElementStates.Selected));
+            LogEntry entrySafe = this._logEntries[row];
             stringBuilder.Append(entrySafe.FormatForClipboard(this._loggingEvents.GetReceiverType()));
             stringBuilder.AppendLine();
         }
@@ -333,17 +333,17 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             return;
         }
-        string text = null;
-        uint   num;
+        string filePath = null;
+        uint lineNumber;
         // Only the file path and line number are read under the lock; the file checks and process
         // start run after it is released.
         lock (this._loggingEvents)
         {
             LogEntry entry = this._logEntries[firstRow];
-            num  = entry.location.lineNumber;
-            text = entry.location.filePath;
+            lineNumber = entry.location.lineNumber;
+            filePath = entry.location.filePath;
         }
-        if (string.IsNullOrEmpty(text) || !System.IO.File.Exists(text))
+        if (string.IsNullOrEmpty(filePath) || !System.IO.File.Exists(filePath))
         {
             return;
         }
@@ -354,11 +354,11 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             // Quoting keeps paths that contain spaces as single arguments.
             string fileName     = string.Format("\"{0}\"", path);
-            string arguments   = string.Format("-n{0} \"{1}\"", num, text);
+            string arguments   = string.Format("-n{0} \"{1}\"", lineNumber, filePath);
             AppBase.Extensions.executeProcess(this, fileName, arguments, System.Diagnostics.ProcessWindowStyle.Normal);
             return;
         }
-        AppBase.Extensions.executeProcess(this, text);
+        AppBase.Extensions.executeProcess(this, filePath);
     }
 
     private void timer1_Tick(object sender, System.EventArgs e)
@@ -369,13 +369,13 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         {
             return;
         }
-        System.Windows.Forms.Form parent = AppBase.Extensions.getParent<MainForm>(this);
-        if (parent == null || parent.WindowState == System.Windows.Forms.FormWindowState.Minimized)
+        System.Windows.Forms.Form mainForm = AppBase.Extensions.getParent<MainForm>(this);
+        if (mainForm == null || mainForm.WindowState == System.Windows.Forms.FormWindowState.Minimized)
         {
             return;
         }
-        System.Windows.Forms.Form parent2 = AppBase.Extensions.getParent<LogViewerForm>(this);
-        if (parent2 != null && parent2.WindowState == System.Windows.Forms.FormWindowState.Minimized)
+        System.Windows.Forms.Form logForm = AppBase.Extensions.getParent<LogViewerForm>(this);
+        if (logForm != null && logForm.WindowState == System.Windows.Forms.FormWindowState.Minimized)
         {
             return;
         }
@@ -415,10 +415,10 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             }
             // More shown rows than stored events means the list shrank and an append cannot line
             // up, so the whole grid is rebuilt.
-            int num3 = this._logEntries.Count - this._loggingEvents.Count;
+            int surplus = this._logEntries.Count - this._loggingEvents.Count;
             // RefreshRows takes the same lock again; Monitor is re-entrant for the owning thread,
             // so this does not block.
-            this.RefreshRows((num3 > 0) ? 0 : this._loggingEvents.GetFirstNewIndex());
+            this.RefreshRows((surplus > 0) ? 0 : this._loggingEvents.GetFirstNewIndex());
             if (moveSelection && this._logEntries.Count > 0)
             {
                 this.LogGrid.CurrentCell                       = this.LogGrid.Rows[this.LogGrid.RowCount - 1].Cells[colIndex];
@@ -498,7 +498,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                 // A full rebuild renumbers rows, so the hit list and the current hit would point
                 // at the wrong rows and are dropped.
                 this._findIndex = -1;
-                this._findCurrPage.Clear();
+                this._hitRows.Clear();
                 // The selection is saved as entries, not indices, so it can be restored after the
                 // rows are rebuilt.
                 selectedLogEntries = this.LogGrid.getSelectedEntries<LogEntry>(this._logEntries, ref firstDisplayedRow);
@@ -518,9 +518,9 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                 {
                     // An incremental refresh copies only the tail from fromRow onward: with 120
                     // events and fromRow 100, 20 entries are copied and appended.
-                    int   num2     = this._loggingEvents.Count - fromRow;
-                    copyFrom = new LogEntry[num2];
-                    this._loggingEvents.CopyTo(fromRow, copyFrom, 0, num2);
+                    int count = this._loggingEvents.Count - fromRow;
+                    copyFrom = new LogEntry[count];
+                    this._loggingEvents.CopyTo(fromRow, copyFrom, 0, count);
                 }
             }
             logEntries = new System.Collections.Generic.List<LogEntry>(copyFrom);
@@ -658,10 +658,10 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             LogEntry entrySafe = this._logEntries[e.RowIndex];
             // Selected rows swap the level's foreground and background colours instead of using
             // the grid's selection colours.
-            bool   flag    = (e.State & System.Windows.Forms.DataGridViewElementStates.Selected) > System.Windows.Forms.DataGridViewElementStates.None;
-            System.Drawing.Color color  = flag ? colors.getForeColor((int)entrySafe.level) : colors.getBackColor((int)entrySafe.level);
-            System.Drawing.Color color2 = flag ? colors.getBackColor((int)entrySafe.level) : colors.getForeColor((int)entrySafe.level);
-            using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(color))
+            bool selected = (e.State & System.Windows.Forms.DataGridViewElementStates.Selected) > System.Windows.Forms.DataGridViewElementStates.None;
+            System.Drawing.Color backColor = selected ? colors.getForeColor((int)entrySafe.level) : colors.getBackColor((int)entrySafe.level);
+            System.Drawing.Color foreColor = selected ? colors.getBackColor((int)entrySafe.level) : colors.getForeColor((int)entrySafe.level);
+            using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(backColor))
             {
                 e.Graphics.FillRectangle(brush, e.CellBounds);
             }
@@ -692,51 +692,51 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             if (!string.IsNullOrEmpty(text))
             {
                 System.Drawing.Rectangle cellBounds = e.CellBounds;
-                    System.Drawing.Rectangle r          = cellBounds;
+                    System.Drawing.Rectangle iconBounds = cellBounds;
                     if (image != null)
                     {
                         // The level icon is drawn as a square as tall as the cell and the text
                         // starts 2 px after it: an 18 px row gives an 18 × 18 icon and text 20 px
                         // in.
-                        r.Width = r.Height;
-                        e.Graphics.DrawImage(image, r, new System.Drawing.Rectangle(System.Drawing.Point.Empty, image.Size), System.Drawing.GraphicsUnit.Pixel);
-                        cellBounds.Offset(r.Width + 2, 0);
-                        cellBounds.Width -= r.Width + 2;
+                        iconBounds.Width = iconBounds.Height;
+                        e.Graphics.DrawImage(image, iconBounds, new System.Drawing.Rectangle(System.Drawing.Point.Empty, image.Size), System.Drawing.GraphicsUnit.Pixel);
+                        cellBounds.Offset(iconBounds.Width + 2, 0);
+                        cellBounds.Width -= iconBounds.Width + 2;
                     }
-                    System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text, dataGridView.Font, cellBounds, color2, color, LogViewer.TextFlags);
-                    if (LogViewer._highlightMatches && bravelia.TraceListener.Properties.Settings.Default.MarkSearchResults && e.ColumnIndex == 5 && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._findCurrPage.Contains(e.RowIndex))
+                    System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text, dataGridView.Font, cellBounds, foreColor, backColor, LogViewer.TextFlags);
+                    if (LogViewer._highlightMatches && bravelia.TraceListener.Properties.Settings.Default.MarkSearchResults && e.ColumnIndex == 5 && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._hitRows.Contains(e.RowIndex))
                 {
                     // Highlighting does a case-insensitive search for the raw search text in the
                     // message column, independent of the regex used to find the rows.
-                    string text2 = bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0].ToLower();
-                    if (!string.IsNullOrEmpty(text2))
+                    string searchText = bravelia.TraceListener.Properties.Settings.Default.FindWhatList[0].ToLower();
+                    if (!string.IsNullOrEmpty(searchText))
                     {
-                        string text3     = text.ToLower();
-                        System.Drawing.Color color3  = flag ? bravelia.TraceListener.Properties.Settings.Default.SearchResultBackColor : bravelia.TraceListener.Properties.Settings.Default.SearchResultForeColor;
-                        System.Drawing.Color color4  = flag ? bravelia.TraceListener.Properties.Settings.Default.SearchResultForeColor : bravelia.TraceListener.Properties.Settings.Default.SearchResultBackColor;
-                        int num     = 0;
-                        int num2 = 0;
-                        while (-1 != (num = text3.IndexOf(text2, num2)))
+                        string lowerText = text.ToLower();
+                        System.Drawing.Color color3  = selected ? bravelia.TraceListener.Properties.Settings.Default.SearchResultBackColor : bravelia.TraceListener.Properties.Settings.Default.SearchResultForeColor;
+                        System.Drawing.Color color4  = selected ? bravelia.TraceListener.Properties.Settings.Default.SearchResultForeColor : bravelia.TraceListener.Properties.Settings.Default.SearchResultBackColor;
+                        int hitIndex = 0;
+                        int searchFrom = 0;
+                        while (-1 != (hitIndex = lowerText.IndexOf(searchText, searchFrom)))
                         {
-                            string text4 = text.Substring(0, num);
+                            string textBefore = text.Substring(0, hitIndex);
                             // The width of the text before the hit gives the x offset of the
                             // overlay; it is measured with the same TextFlags so it lines up with
                             // the text already drawn.
-                            System.Drawing.Size size   = System.Windows.Forms.TextRenderer.MeasureText(e.Graphics, text4, dataGridView.Font, cellBounds.Size, LogViewer.TextFlags);
+                            System.Drawing.Size size   = System.Windows.Forms.TextRenderer.MeasureText(e.Graphics, textBefore, dataGridView.Font, cellBounds.Size, LogViewer.TextFlags);
                             System.Drawing.Rectangle rectangle = cellBounds;
                             rectangle.Offset(size.Width, 0);
                             rectangle.Width -= size.Width;
-                            string text5 = text.Substring(num, text2.Length);
+                            string hitText = text.Substring(hitIndex, searchText.Length);
                             // Mono's TextRenderer leaves the back colour unpainted, so the hit's background is
                             // filled first.
-                            using (System.Drawing.Brush hitBrush = new System.Drawing.SolidBrush(flag ? color3 : color4))
+                            using (System.Drawing.Brush hitBrush = new System.Drawing.SolidBrush(selected ? color3 : color4))
                             {
-                                e.Graphics.FillRectangle(hitBrush, rectangle.X, cellBounds.Y, System.Windows.Forms.TextRenderer.MeasureText(e.Graphics, text5, dataGridView.Font, rectangle.Size, LogViewer.TextFlags).Width, cellBounds.Height);
+                                e.Graphics.FillRectangle(hitBrush, rectangle.X, cellBounds.Y, System.Windows.Forms.TextRenderer.MeasureText(e.Graphics, hitText, dataGridView.Font, rectangle.Size, LogViewer.TextFlags).Width, cellBounds.Height);
                             }
-                            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text5, dataGridView.Font, rectangle, flag ? color4 : color3, flag ? color3 : color4, LogViewer.TextFlags);
+                            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, hitText, dataGridView.Font, rectangle, selected ? color4 : color3, selected ? color3 : color4, LogViewer.TextFlags);
                             // Advancing by one, not by the hit length, also finds overlapping
                             // hits.
-                            num2    = num + 1;
+                            searchFrom = hitIndex + 1;
                         }
                     }
                 }
@@ -810,14 +810,14 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             return;
         }
         System.Drawing.Size size   = System.Windows.Forms.TextRenderer.MeasureText(text, dataGridView.Font);
-        int num    = dataGridView.Columns[e.ColumnIndex].Width;
+        int width = dataGridView.Columns[e.ColumnIndex].Width;
         if (e.ColumnIndex == 1)
         {
             // The level column, where the icon is drawn, loses the width of the image less 2 px
             // before the comparison.
-            num -= UiText.GetMessage16Image().Width - 2;
+            width -= UiText.GetMessage16Image().Width - 2;
         }
-        if (size.Width > num)
+        if (size.Width > width)
         {
             e.ToolTipText = text;
         }
@@ -825,7 +825,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
 
     private void miscColumn_PreferredWidthNeeded(object sender, AppBase.FilteredTextBoxColumn.DataGridViewPreferredWidthArgs e)
     {
-        int num       = this._logEntries.Count - 1;
+        int lastRow = this._logEntries.Count - 1;
         int firstRow = 0;
         switch (e.Mode)
         {
@@ -834,26 +834,26 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             // In the displayed-cells modes only visible rows are measured, which keeps autosizing
             // cheap on large logs.
             firstRow = this.LogGrid.Rows.GetFirstRow(System.Windows.Forms.DataGridViewElementStates.Displayed);
-            num      = this.LogGrid.Rows.GetLastRow(System.Windows.Forms.DataGridViewElementStates.Displayed);
+            lastRow = this.LogGrid.Rows.GetLastRow(System.Windows.Forms.DataGridViewElementStates.Displayed);
             break;
         }
-        System.Drawing.Size empty = System.Drawing.Size.Empty;
+        System.Drawing.Size maxSize = System.Drawing.Size.Empty;
         // With no rows, or none displayed, e.Width is left as it was.
-        if (num >= 0)
+        if (lastRow >= 0)
         {
-            for (int i = num; i >= firstRow; i--)
+            for (int i = lastRow; i >= firstRow; i--)
             {
                 LogEntry entrySafe = this._logEntries[i];
                 string   text  = string.Empty;
                 entrySafe.GetDisplayText(e.ColumnIndex, ref text);
                 System.Drawing.Size size = System.Windows.Forms.TextRenderer.MeasureText(text, this.LogGrid.Font);
-                if (size.Width > empty.Width)
+                if (size.Width > maxSize.Width)
                 {
-                    empty.Width = size.Width;
+                    maxSize.Width = size.Width;
                 }
             }
             // The level column adds one row height for the square icon drawn before its text.
-            e.Width = ((e.ColumnIndex == 1) ? (empty.Width + this.LogGrid.RowTemplate.Height) : empty.Width);
+            e.Width = ((e.ColumnIndex == 1) ? (maxSize.Width + this.LogGrid.RowTemplate.Height) : maxSize.Width);
         }
     }
 
@@ -869,7 +869,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
     }
 
-    private void LoggerTabPage_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
+    private void LogGrid_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
     {
         if (e.KeyData == System.Windows.Forms.Keys.Escape)
         {
@@ -1114,7 +1114,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
     /// </summary>
     private int _findIndex = -1;
 
-    private readonly System.Collections.Generic.List<int> _findCurrPage = new System.Collections.Generic.List<int>();
+    private readonly System.Collections.Generic.List<int> _hitRows = new System.Collections.Generic.List<int>();
 
     /// <summary>
     /// -1 means no search has run since the entries were loaded.
