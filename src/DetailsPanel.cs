@@ -21,7 +21,7 @@ internal sealed partial class DetailsPanel : UserControl
         Settings.Default.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Settings_PropertyChanged);
     }
 
-    private static string replaceMBphrases(string input)
+    private static string escapeRtf(string input)
     {
         StringBuilder sb = new StringBuilder(input);
 
@@ -47,9 +47,9 @@ internal sealed partial class DetailsPanel : UserControl
         }
     }
 
-    internal void ShowEvent(LogEntry mw)
+    internal void ShowEvent(LogEntry logEntry)
     {
-        mCurrentEvent = mw;
+        mCurrentEvent = logEntry;
         if (null == mCurrentEvent && richTextBoxDetails.Text != null)
         {
             richTextBoxDetails.Text = null;
@@ -68,10 +68,10 @@ internal sealed partial class DetailsPanel : UserControl
             // else change text below
         }
 
-        showEventDelayed();
+        showCurrentEvent();
     }
 
-    private void showEventDelayed()
+    private void showCurrentEvent()
     {
         // null event
         if (null == mCurrentEvent)
@@ -93,14 +93,14 @@ internal sealed partial class DetailsPanel : UserControl
         sb.Append(StringDecoder.DecodeString(-449267483));
         sb.Append(StringDecoder.DecodeString(-449267470));
         sb.Append(@"\tab ");
-        sb.Append(replaceMBphrases(logger));
+        sb.Append(escapeRtf(logger));
         sb.Append(StringDecoder.DecodeString(-449267507));
 
         //-- timestamp ---------------------
         sb.Append(StringDecoder.DecodeString(-449267495));
         sb.Append(UiText.strTimestamp());
         sb.Append(@"\tab ");
-        sb.Append(replaceMBphrases(LogEntry.FormatDateTime(mCurrentEvent.timestamp.ToLocalTime(), DateTimeForm.DateTimeMS)));
+        sb.Append(escapeRtf(LogEntry.FormatDateTime(mCurrentEvent.timestamp.ToLocalTime(), DateTimeForm.DateTimeMS)));
         sb.Append(@"\par ");
 
         //-- level --------------------
@@ -116,7 +116,7 @@ internal sealed partial class DetailsPanel : UserControl
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(StringDecoder.DecodeString(-449267523));
             sb.Append(@"\tab ");
-            sb.Append(replaceMBphrases(mCurrentEvent.thread));
+            sb.Append(escapeRtf(mCurrentEvent.thread));
             sb.Append(@"\par ");
         }
 
@@ -130,7 +130,7 @@ internal sealed partial class DetailsPanel : UserControl
             for (int i = 0; i < lines.Length; i++)
             {
                 string line = lines[i];
-                sb.Append(replaceMBphrases(line));
+                sb.Append(escapeRtf(line));
                 sb.Append(@"\par ");
                 if (i < lines.Length - 1)
                 {
@@ -140,7 +140,7 @@ internal sealed partial class DetailsPanel : UserControl
         }
         else
         {
-            sb.Append(replaceMBphrases(mCurrentEvent.message));
+            sb.Append(escapeRtf(mCurrentEvent.message));
             sb.Append(@"\par ");
         }
 
@@ -155,7 +155,7 @@ internal sealed partial class DetailsPanel : UserControl
             for (int i = 0; i < lines.Length; i++)
             {
                 sb.Append(@"\tab ");
-                string line = replaceMBphrases(lines[i]);
+                string line = escapeRtf(lines[i]);
                 int idxPos1;
                 if (-1 != (idxPos1 = line.LastIndexOf(" @ ")))
                 {
@@ -186,7 +186,7 @@ internal sealed partial class DetailsPanel : UserControl
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strFile());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.location.filePath));
+                sb.Append(escapeRtf(AppBase.Properties.Resources.strFileDoc + mCurrentEvent.location.filePath));
                 sb.Append(@"\par ");
             }
             if (!string.IsNullOrEmpty(mCurrentEvent.location.className))
@@ -194,7 +194,7 @@ internal sealed partial class DetailsPanel : UserControl
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strClass());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.location.className));
+                sb.Append(escapeRtf(mCurrentEvent.location.className));
                 sb.Append(@"\par ");
             }
             if (!string.IsNullOrEmpty(mCurrentEvent.location.methodName))
@@ -202,13 +202,13 @@ internal sealed partial class DetailsPanel : UserControl
                 sb.Append(StringDecoder.DecodeString(-449267495));
                 sb.Append(UiText.strMethod());
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(mCurrentEvent.location.methodName));
+                sb.Append(escapeRtf(mCurrentEvent.location.methodName));
                 sb.Append(@"\par ");
             }
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(UiText.strLine());
             sb.Append(@"\tab ");
-            sb.Append(replaceMBphrases(mCurrentEvent.location.lineNumber.ToString()));
+            sb.Append(escapeRtf(mCurrentEvent.location.lineNumber.ToString()));
             sb.Append(@"\par ");
         }
 
@@ -218,7 +218,7 @@ internal sealed partial class DetailsPanel : UserControl
             sb.Append(StringDecoder.DecodeString(-449267495));
             sb.Append(StringDecoder.DecodeString(-449267634));
             sb.Append(@"\tab ");
-            sb.Append(replaceMBphrases(mCurrentEvent.data));
+            sb.Append(escapeRtf(mCurrentEvent.data));
             sb.Append(@"\par ");
         }
 
@@ -229,9 +229,9 @@ internal sealed partial class DetailsPanel : UserControl
             foreach (var prop in mCurrentEvent.properties)
             {
                 sb.Append(StringDecoder.DecodeString(-449267495));
-                sb.Append(replaceMBphrases(prop.Key));
+                sb.Append(escapeRtf(prop.Key));
                 sb.Append(@"\tab ");
-                sb.Append(replaceMBphrases(prop.Value));
+                sb.Append(escapeRtf(prop.Value));
                 sb.Append(@"\par ");
             }
         }
@@ -264,7 +264,7 @@ internal sealed partial class DetailsPanel : UserControl
         if (e.LinkText.StartsWith(AppBase.Properties.Resources.strFileDoc)) // abort, edit source code
         {
             // process params
-            string fileName = e.LinkText.Substring(7);
+            string fileName = e.LinkText.Substring(AppBase.Properties.Resources.strFileDoc.Length);
             uint line = uint.MaxValue;
             int lidx;
             if (-1 != (lidx = fileName.LastIndexOf(" , line ")))
@@ -306,7 +306,7 @@ internal sealed partial class DetailsPanel : UserControl
                 {
                     if (Settings.Default.DetailsViewVisible)
                     {
-                        showEventDelayed();
+                        showCurrentEvent();
                     }
                     break;
                 }
@@ -323,7 +323,7 @@ internal sealed partial class DetailsPanel : UserControl
                         richTextBoxDetails.BackColor = SystemColors.Window;
                         richTextBoxDetails.ForeColor = SystemColors.WindowText;
                     }
-                    showEventDelayed();
+                    showCurrentEvent();
                     break;
                 }
         }
