@@ -14,31 +14,31 @@ internal static partial class EmbeddedAssemblyResolver
     }
     #region internal static void RegisterResourceResolver()
     /// <summary>
-    /// ResolveEarly runs on the current domain's ResourceResolve event.
+    /// ResolveResource runs on the current domain's ResourceResolve event.
     /// </summary>
     internal static void RegisterResourceResolver()
     {
         AppDomain currentDomain = AppDomain.CurrentDomain;
-        currentDomain.ResourceResolve += new ResolveEventHandler(ResolveEarly);
+        currentDomain.ResourceResolve += new ResolveEventHandler(ResolveResource);
     }
     #endregion
-    #region private static Assembly ResolveEarly(object sender, ResolveEventArgs args)
-    private static System.Reflection.Assembly ResolveEarly(object sender, ResolveEventArgs args)
+    #region private static Assembly ResolveResource(object sender, ResolveEventArgs args)
+    private static System.Reflection.Assembly ResolveResource(object sender, ResolveEventArgs args)
     {
         // The name table is built on the first resolve request, not at registration.
-        CreateEarly();
+        CreateDictionary();
         EmbeddedAssemblyInfo asmRef;
         // Only names listed in the table are answered. Any other request gets null, leaving
         // resolution to other handlers.
         if (!_dictionary.TryGetValue(args.Name, out asmRef)) { return null; }
         // Requests whose call stack holds no frame from this assembly also get null.
-        if (!isCalledByAppBase()) { return null; }
+        if (!isCalledFromThisAssembly()) { return null; }
         return asmRef.GetAssembly();
     }
     #endregion
-    #region private static void CreateEarly()
+    #region private static void CreateDictionary()
     private volatile static Dictionary<string, EmbeddedAssemblyInfo> _dictionary;
-    private static void CreateEarly()
+    private static void CreateDictionary()
     {
         // Double-checked creation. The volatile field lets readers outside the lock see a fully
         // built dictionary.
@@ -85,14 +85,14 @@ internal static partial class EmbeddedAssemblyResolver
         }
     }
     #endregion
-    #region private static bool isCalledByAppBase()
-    private static bool isCalledByAppBase()
+    #region private static bool isCalledFromThisAssembly()
+    private static bool isCalledFromThisAssembly()
     {
         try
         {
             var st = new System.Diagnostics.StackTrace();
             var frames = st.GetFrames();
-            // Frames 0 and 1 are this method and ResolveEarly, so the scan starts at 2.
+            // Frames 0 and 1 are this method and ResolveResource, so the scan starts at 2.
             for (int i = 2; i < frames.Length; i++)
             {
                 var sf = frames[i];
