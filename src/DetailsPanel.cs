@@ -126,7 +126,7 @@ internal sealed partial class DetailsPanel : UserControl
         sb.Append(@"\tab ");
         if (-1 != mCurrentEvent.message.IndexOfAny(LogEntry.MessageDelimiters))
         {
-            string[] lines = new StringBuilder(mCurrentEvent.message).ToString().Split(new char[] { '\n' });
+            string[] lines = mCurrentEvent.message.Split(new char[] { '\n' });
             for (int i = 0; i < lines.Length; i++)
             {
                 string line = lines[i];

@@ -18,8 +18,7 @@ internal static partial class EmbeddedAssemblyResolver
     /// </summary>
     internal static void RegisterResourceResolver()
     {
-        AppDomain currentDomain = AppDomain.CurrentDomain;
-        currentDomain.ResourceResolve += new ResolveEventHandler(ResolveResource);
+        AppDomain.CurrentDomain.ResourceResolve += new ResolveEventHandler(ResolveResource);
     }
     #endregion
     #region private static Assembly ResolveResource(object sender, ResolveEventArgs args)
@@ -44,8 +43,7 @@ internal static partial class EmbeddedAssemblyResolver
         // built dictionary.
         if (_dictionary == null)
         {
-            Object resourcesSync;
-            System.Threading.Monitor.Enter(resourcesSync = _asm);
+            System.Threading.Monitor.Enter(_asm);
             try
             {
                 if (_dictionary == null)
@@ -59,10 +57,9 @@ internal static partial class EmbeddedAssemblyResolver
                     + "bravelia.Util.AppBase.Resource.MDIChildForm.AppBaseCL.dll|AppBaseCL";
 
                     string[] components = res.Split(':');
-                    int ccount = components.Length;
                     // extract resource names early 
                     Dictionary<string, EmbeddedAssemblyInfo> d = new Dictionary<string, EmbeddedAssemblyInfo>(12, StringComparer.Ordinal);
-                    for (int i = 0; i != ccount; i++)
+                    for (int i = 0; i != components.Length; i++)
                     {
                         string component = components[i];
                         string[] names = component.Split('|');
@@ -80,7 +77,7 @@ internal static partial class EmbeddedAssemblyResolver
             }
             finally
             {
-                System.Threading.Monitor.Exit(resourcesSync);
+                System.Threading.Monitor.Exit(_asm);
             }
         }
     }

@@ -131,12 +131,11 @@ internal sealed class LogEntry
         if (properties != null)
         {
             xtw.WriteStartElement(UiText.cProperties);
-            Dictionary<string, string>.Enumerator en = properties.GetEnumerator();
-            while (en.MoveNext())
+            foreach (KeyValuePair<string, string> property in properties)
             {
                 xtw.WriteStartElement(UiText.cData);
-                xtw.WriteAttributeString(cPropName, en.Current.Key);
-                xtw.WriteAttributeString(cPropValue, en.Current.Value);
+                xtw.WriteAttributeString(cPropName, property.Key);
+                xtw.WriteAttributeString(cPropValue, property.Value);
                 xtw.WriteEndElement();
             }
             xtw.WriteFullEndElement(); // </properties>
@@ -425,7 +424,7 @@ internal sealed class LogEntry
     internal bool IsFilteredOut(TraceFilterOptions filter)
     {
         // Levels are compared by their numeric enum values.
-        if ((int)filter.GetMinLevel() > (int)level) { return true; }
+        if (filter.GetMinLevel() > level) { return true; }
         if (logger == null || filter.GetLogger() == null) { return false; }
         // Prefix match, so "App.Net" also passes "App.Net.Tcp", unless the filter asks for an
         // exact match.

@@ -263,8 +263,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
 
     private void viewFontMenu_Click(object sender, System.EventArgs e)
     {
-        System.Windows.Forms.FontDialog fontDialog = new System.Windows.Forms.FontDialog();
-        try
+        using (System.Windows.Forms.FontDialog fontDialog = new System.Windows.Forms.FontDialog())
         {
             fontDialog.Font = this.LogGrid.Font;
             fontDialog.MaxSize = 72;
@@ -272,13 +271,6 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             if (fontDialog.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
             {
                 bravelia.TraceListener.Properties.Settings.Default.ViewLogFont = fontDialog.Font;
-            }
-        }
-        finally
-        {
-            if (fontDialog != null)
-            {
-                fontDialog.Dispose();
             }
         }
     }
@@ -630,7 +622,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             }
             // The timestamp column is keyed by the raw timestamp; every other column dedupes by
             // its text.
-            if (e.ColIndex == 2)
+            if (e.ColIndex == this.timestampColumn.Index)
             {
                 e.FilterContents[entrySafe.timestamp] = text;
             }
@@ -668,7 +660,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
             string text = string.Empty;
             entrySafe.GetDisplayText(e.ColumnIndex, ref text);
             System.Drawing.Image image = null;
-            if (e.ColumnIndex == 1)
+            if (e.ColumnIndex == this.levelColumn.Index)
             {
                 switch (entrySafe.level)
                 {
@@ -704,7 +696,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                         cellBounds.Width -= iconBounds.Width + 2;
                     }
                     System.Windows.Forms.TextRenderer.DrawText(e.Graphics, text, dataGridView.Font, cellBounds, foreColor, backColor, LogViewer.TextFlags);
-                    if (LogViewer._highlightMatches && bravelia.TraceListener.Properties.Settings.Default.MarkSearchResults && e.ColumnIndex == 5 && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._hitRows.Contains(e.RowIndex))
+                    if (LogViewer._highlightMatches && bravelia.TraceListener.Properties.Settings.Default.MarkSearchResults && e.ColumnIndex == this.messageColumn.Index && bravelia.TraceListener.Properties.Settings.Default.FindWhatList != null && bravelia.TraceListener.Properties.Settings.Default.FindWhatList.Count > 0 && this._hitRows.Contains(e.RowIndex))
                 {
                     // Highlighting does a case-insensitive search for the raw search text in the
                     // message column, independent of the regex used to find the rows.
@@ -761,7 +753,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
 
     private void viewDataGrid_CellToolTipTextNeeded(object sender, System.Windows.Forms.DataGridViewCellToolTipTextNeededEventArgs e)
     {
-        if (e.RowIndex < 0 || e.RowIndex >= this._logEntries.Count || e.ColumnIndex < 0 || e.ColumnIndex > 8)
+        if (e.RowIndex < 0 || e.RowIndex >= this._logEntries.Count || e.ColumnIndex < 0 || e.ColumnIndex > this.ndcColumn.Index)
         {
             return;
         }
@@ -811,7 +803,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
         }
         System.Drawing.Size size   = System.Windows.Forms.TextRenderer.MeasureText(text, dataGridView.Font);
         int width = dataGridView.Columns[e.ColumnIndex].Width;
-        if (e.ColumnIndex == 1)
+        if (e.ColumnIndex == this.levelColumn.Index)
         {
             // The level column, where the icon is drawn, loses the width of the image less 2 px
             // before the comparison.
@@ -853,7 +845,7 @@ internal sealed class LogViewer : System.Windows.Forms.UserControl
                 }
             }
             // The level column adds one row height for the square icon drawn before its text.
-            e.Width = ((e.ColumnIndex == 1) ? (maxSize.Width + this.LogGrid.RowTemplate.Height) : maxSize.Width);
+            e.Width = ((e.ColumnIndex == this.levelColumn.Index) ? (maxSize.Width + this.LogGrid.RowTemplate.Height) : maxSize.Width);
         }
     }
 
