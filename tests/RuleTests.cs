@@ -25,10 +25,7 @@ public class RuleTests
 
     private static LogEntry Syslog(int severity, string message)
     {
-        string format = Settings.Default.SysLogTimestampFormat;
-        Settings.Default.SysLogTimestampFormat = "MMM d HH:mm:ss";
-        try { return LogEntry.ParseSyslogEntry(null, severity, 1, message, new StringContentDict(), null); }
-        finally { Settings.Default.SysLogTimestampFormat = format; }
+        return LogEntry.ParseSyslogEntry(null, severity, 1, message, new StringContentDict(), null);
     }
 
     /// <summary>

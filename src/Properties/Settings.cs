@@ -56,7 +56,7 @@ namespace bravelia.TraceListener.Properties
         [UserScopedSetting, DefaultSettingValue("DateTimeMS")]
         public DateTimeForm DateTimeForm { get { return (DateTimeForm)this["DateTimeForm"]; } set { this["DateTimeForm"] = value; } }
 
-        [UserScopedSetting, DefaultSettingValue("MMM d HH:mm:ss")]
+        [ApplicationScopedSetting, DefaultSettingValue("MMM d HH:mm:ss")]
         public string SysLogTimestampFormat { get { return (string)this["SysLogTimestampFormat"]; } set { this["SysLogTimestampFormat"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("100000")]
